@@ -1,0 +1,32 @@
+namespace BRANELOR.Cyrarex.ProjectImporter
+{
+	// The kind of content held on a single line of a keyword file.
+	internal enum LineType
+	{
+		/// <summary>
+		/// The kind of content held on one line of a keyword file.
+		/// </summary>
+		section,
+		keyword,
+		entries,
+		comment,
+		whitespace,
+		undetermined
+	}
+
+	// A line of a keyword file together with its kind.
+	internal class TypedLine
+	{
+		/// <summary>
+		/// Raw line text, stored together with its kind.
+		/// </summary>
+		internal string		Line;
+		internal LineType	Type;
+
+		internal TypedLine(string TheLine, LineType TheType)
+		{
+			Line = TheLine;
+			Type = TheType;
+		}
+	}
+}
