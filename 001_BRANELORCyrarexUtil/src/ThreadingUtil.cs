@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Wintellect.Threading.AsyncProgModel;
 using System.Threading;
 using System.Windows.Threading;
 using System.Windows;
