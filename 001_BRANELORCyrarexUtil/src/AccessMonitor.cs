@@ -189,6 +189,11 @@ namespace BRANELOR.Cyrarex.Util
                     this._finishedCallback();
                     this._finishedCallback = null;
                 }
+                else if (this._finishedCallbackWithParam != null && this._finishedCallbackWithParam.Item1 != null)
+                {
+                    this._finishedCallbackWithParam.Item1(this._finishedCallbackWithParam.Item2);
+                    this._finishedCallbackWithParam = null;
+                }
             }
         }
 

@@ -28,13 +28,12 @@ namespace BRANELOR.Cyrarex.Util.IO
             dsAltSeparatorEscapedString = Regex.Escape(Path.AltDirectorySeparatorChar.ToString());
             dsVolumeEscapedString = Regex.Escape(Path.VolumeSeparatorChar.ToString());
 
-            // Matches a drive-letter path such as "c:\x". The class is lower case only and the
-            // regex has no IgnoreCase, so "C:\x" does not match this pattern.
-            CommonOperations.winAbsolutePathRegex = new Regex(@"^[a-z]" + dsVolumeEscapedString + dsSeparatorEscapedString, RegexOptions.Compiled);
+            // Matches a drive-letter path such as "c:\x" or "C:\x".
+            CommonOperations.winAbsolutePathRegex = new Regex(@"^[a-z]" + dsVolumeEscapedString + dsSeparatorEscapedString, RegexOptions.Compiled | RegexOptions.IgnoreCase);
             // Matches two separators followed by a non-separator at the start or after a
             // backslash, as in a share path "\\server\share".
             CommonOperations.winAbsolutePathNetworkRegex = new Regex(@"(^|\\)" + dsSeparatorEscapedString + dsSeparatorEscapedString + @"[^" + dsSeparatorEscapedString + @"]", RegexOptions.Compiled);
-            CommonOperations.winAltAbsolutePathRegex = new Regex(@"^[a-z]" + dsVolumeEscapedString + dsAltSeparatorEscapedString, RegexOptions.Compiled);
+            CommonOperations.winAltAbsolutePathRegex = new Regex(@"^[a-z]" + dsVolumeEscapedString + dsAltSeparatorEscapedString, RegexOptions.Compiled | RegexOptions.IgnoreCase);
             CommonOperations.winAltAbsolutePathNetworkRegex = new Regex(@"(^|\\)" + dsAltSeparatorEscapedString + dsAltSeparatorEscapedString + @"[^" + dsAltSeparatorEscapedString + @"]", RegexOptions.Compiled);
             // Matches a whole line wrapped in a pair of double quotes, allowing outer whitespace;
             // the "value" group captures what lies between them, inner spaces included.
@@ -449,13 +448,11 @@ namespace BRANELOR.Cyrarex.Util.IO
             // if the path is a network path then remove it
             if (path.StartsWith(@"\\localhost\", StringComparison.OrdinalIgnoreCase))
             {
-                // 8 is the length of "\\local", so "host\" is still at the front of the remaining
-                // text.
-                path = path.Substring(8);
+                path = path.Substring(12);
             }
             else if (path.StartsWith(@"\\\"))
             {
-                path = path.Substring(4);
+                path = path.Substring(3);
             }
             else if (path.StartsWith(@"\\"))
             {
@@ -549,6 +546,7 @@ namespace BRANELOR.Cyrarex.Util.IO
 
             IEnumerable<string> wildcards = wildcard.Split('|').Select(w => w.Trim()).Distinct().Where(w => !String.IsNullOrWhiteSpace(w));
             StringBuilder regexString = new StringBuilder(@"(^|\\)");
+            int prefixLength = regexString.Length;
 
             // Iterate over the wildcards splitted by '|' (OR)
             foreach (var wc in wildcards)
@@ -560,10 +558,8 @@ namespace BRANELOR.Cyrarex.Util.IO
                     pattern = "*" + wc + "*";
                 }
 
-                // The builder starts with "(^|\\)", which is 6 characters long, so this check is
-                // true for the first part as well. The result is "(^|\\)|a" instead of "(^|\\)a",
-                // and the leading group acts as a separate alternative.
-                if (regexString.Length > 1)
+                // Parts after the first are joined with '|'.
+                if (regexString.Length > prefixLength)
                 {
                     regexString.Append('|');
                 }

@@ -1,0 +1,38 @@
+using BRANELOR.Cyrarex.Util.IO;
+using Xunit;
+
+namespace BRANELOR.Cyrarex.Tests.Util
+{
+    public class CommonOperationsTests
+    {
+        [Fact]
+        public void WildcardWithoutStarsIsAContainsSearch()
+        {
+            var regex = CommonOperations.WildcardToRegex("abc");
+            Assert.Matches(regex, "xxabcxx");
+            Assert.DoesNotMatch(regex, "zzz");
+
+            var either = CommonOperations.WildcardToRegex("*.key|*.fil");
+            Assert.Matches(either, "MODEL.KEY");
+            Assert.Matches(either, "model.fil");
+            Assert.DoesNotMatch(either, "model.pst");
+        }
+
+        [Fact]
+        public void NetworkPrefixesAreStrippedByTheirOwnLength()
+        {
+            // "\\\a" lost its first name character (and then threw on an empty path).
+            Assert.True(CommonOperations.IsValidPath(@"\\\a"));
+            Assert.True(CommonOperations.IsValidPath(@"\\server\share"));
+            Assert.False(CommonOperations.IsValidPath(" "));
+        }
+
+        [Fact]
+        public void QuotesAndExtensions()
+        {
+            Assert.True(CommonOperations.IsQuotedLine("  \"a b\" "));
+            Assert.Equal("a b", CommonOperations.StripQuotes("\" a b \""));
+            Assert.Equal("model.key", CommonOperations.EnsureExtension("model", ".key"));
+        }
+    }
+}

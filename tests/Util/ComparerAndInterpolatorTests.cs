@@ -1,0 +1,40 @@
+using System;
+using BRANELOR.Cyrarex.Util;
+using Xunit;
+
+namespace BRANELOR.Cyrarex.Tests.Util
+{
+    public class ComparerAndInterpolatorTests
+    {
+        [Fact]
+        public void InterpolatesLinearlyAndRejectsBadInput()
+        {
+            var data = new double[] { 0, 10, 20 };
+            var values = new double[] { 0, 100, 300 };
+            Assert.Equal(50, Interpolator.Interpolate(data, values, 5));
+            Assert.Equal(200, Interpolator.Interpolate(data, values, 15));
+            Assert.Equal(-7, Interpolator.Interpolate(new double[0], new double[0], 1, defaultReturn: -7));
+            Assert.Throws<InvalidOperationException>(() => Interpolator.Interpolate(double.NaN, 0, 1, 0, 1));
+            Assert.Throws<InvalidOperationException>(() => Interpolator.Interpolate(new double[] { 0, 10, 5 }, values, 15));
+        }
+
+        [Fact]
+        public void DoublesCompareWithinAStrictTolerance()
+        {
+            Assert.True(DoubleComparer.AlmostEquals(1.0, 1.0 + 1e-10));
+            Assert.False(DoubleComparer.AlmostEquals(1.0, 1.1));
+            Assert.False(DoubleComparer.AlmostEquals(double.NaN, double.NaN));
+            Assert.True(new DoubleEqualityComparer(0.5).Equals(1.0, 1.4));
+        }
+
+        [Fact]
+        public void TrimmingComparerIgnoresTheTrimmedCharacters()
+        {
+            var comparer = new TrimmingStringComparer(StringComparison.OrdinalIgnoreCase, '*', ' ');
+            Assert.True(comparer.Equals("*TIME ", "time"));
+            Assert.Equal(comparer.GetHashCode(" a"), comparer.GetHashCode("A*"));
+            Assert.True(TrimmingStringComparer.Ordinal.Compare(" a ", "b") < 0);
+            Assert.False(TrimmingStringComparer.Ordinal.Equals("a", "A"));
+        }
+    }
+}
