@@ -37,8 +37,8 @@ namespace BRANELOR.Cyrarex.Util
                 // query returns none, and the catch below turns that into "?".
                 Dictionary<string, object> dict = new ManagementObjectSearcher("SELECT Caption,ServicePackMajorVersion,ServicePackMinorVersion,ProductType,OSLanguage,Locale FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().First().Properties.OfType<PropertyData>().ToDictionary(p => p.Name, p => p.Value);
                 string windowsVersion = dict.ContainsKey("Caption") ? dict["Caption"] as string : null;
-                string windowsSPMinorVersion = dict.ContainsKey("ServicePackMinorVersion") ? dict["ServicePackMinorVersion"] as string : null;
-                string windowsSPMajorVersion = dict.ContainsKey("ServicePackMajorVersion") ? dict["ServicePackMajorVersion"] as string : null;
+                string windowsSPMinorVersion = dict.ContainsKey("ServicePackMinorVersion") ? Convert.ToString(dict["ServicePackMinorVersion"]) : null;
+                string windowsSPMajorVersion = dict.ContainsKey("ServicePackMajorVersion") ? Convert.ToString(dict["ServicePackMajorVersion"]) : null;
                 // The result is "?" unless Caption has text; the service pack parts are appended
                 // only when they are non-empty strings.
                 if (!string.IsNullOrEmpty(windowsVersion))
@@ -306,11 +306,11 @@ namespace BRANELOR.Cyrarex.Util
                     gfxProps["AdapterRAM"] = String.Format("{0:0} MB", RAM);
                     // When the property is absent, 2 is passed; neither converter maps 2, so it
                     // shows as "?".
-                    gfxProps["CurrentBitsPerPixel"] = ConvertGfxColorDepth(dict.ContainsKey("CurrentBitsPerPixel") ? (ushort)dict["CurrentBitsPerPixel"] : 2);
+                    gfxProps["CurrentBitsPerPixel"] = ConvertGfxColorDepth(dict.ContainsKey("CurrentBitsPerPixel") ? Convert.ToUInt16(dict["CurrentBitsPerPixel"]) : (ushort)2);
                     gfxProps["AcceleratorCapabilities"] = ConvertGfxCaps(dict.ContainsKey("AcceleratorCapabilities") ? (ushort)dict["AcceleratorCapabilities"] : 2);
-                    gfxProps["CurrentHorizontalResolution"] = dict.ContainsKey("CurrentHorizontalResolution") ? (string)dict["CurrentHorizontalResolution"] : string.Empty;
-                    gfxProps["CurrentVerticalResolution"] = dict.ContainsKey("CurrentVerticalResolution") ? (string)dict["CurrentVerticalResolution"] : string.Empty;
-                    gfxProps["CurrentRefreshRate"] = dict.ContainsKey("CurrentRefreshRate") ? (string)dict["CurrentRefreshRate"] : string.Empty;
+                    gfxProps["CurrentHorizontalResolution"] = dict.ContainsKey("CurrentHorizontalResolution") ? Convert.ToString(dict["CurrentHorizontalResolution"]) : string.Empty;
+                    gfxProps["CurrentVerticalResolution"] = dict.ContainsKey("CurrentVerticalResolution") ? Convert.ToString(dict["CurrentVerticalResolution"]) : string.Empty;
+                    gfxProps["CurrentRefreshRate"] = dict.ContainsKey("CurrentRefreshRate") ? Convert.ToString(dict["CurrentRefreshRate"]) : string.Empty;
 
                     string gfxType = dict.ContainsKey("DeviceID") ? (string)dict["DeviceID"] : string.Empty;
                     // Adapters are keyed by DeviceID, so a later adapter with the same id, or two
