@@ -54,7 +54,7 @@ namespace BRANELOR.Cyrarex.Util
 
             t.DataGrid.Columns.Clear();
 
-            IEnumerable<IList<string>> d = e.NewValue as IEnumerable<IList<string>>;
+            IEnumerable<IList<string>> d = t.ArrayData;
             // A null or empty sequence leaves the grid with no columns after the Clear above.
             if (d == null || d.FirstOrDefault() == null) { return; }
 

@@ -687,8 +687,8 @@ namespace BRANELOR.Cyrarex.Util
                 else
                 {
                     // When no Commands value exists, the single Command value is copied into the
-                    // CommandsProperty of the item.
-                    NewTreeViewItem.SetValue(CreateCommandBinding.CommandsProperty, _tv.GetValue(CreateCommandBinding.CommandProperty));
+                    // CommandProperty of the item.
+                    NewTreeViewItem.SetValue(CreateCommandBinding.CommandProperty, _tv.GetValue(CreateCommandBinding.CommandProperty));
                 }
             }
         }
