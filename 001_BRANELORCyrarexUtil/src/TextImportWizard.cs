@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
 using BRANELOR.Cyrarex.Util.IO;
+
+[assembly: InternalsVisibleTo("BRANELOR.Cyrarex.Tests")]
 
 namespace BRANELOR.Cyrarex.Util
 {
@@ -60,7 +63,7 @@ namespace BRANELOR.Cyrarex.Util
 
         internal static string[][] ParseLines(IEnumerable<string> lines, int maxCols, TextImportVm vm, int allRulesFlag)
         {
-            return ParseLines(
+            return GetPreviewText(
                 lines,
                 maxCols,
                 vm.AllLineMode,
@@ -96,7 +99,7 @@ namespace BRANELOR.Cyrarex.Util
         ///  3) Ignore comments (if UseC==true || UseAsterisk==true || UseDollar==true || UseForwardSlashes==true || (UseCustom==true && CustomComment!=null)
         ///  4) Do any splits
         /// </summary>
-        internal static string[][] ParseLines(
+        internal static string[][] GetPreviewText(
             IEnumerable<string> lines, 
             int maxCols, 
             TextImportVm.LineMode allLineMode,
@@ -476,7 +479,7 @@ namespace BRANELOR.Cyrarex.Util
 
             // A start is marked where an empty position is followed by content; the loop stops at
             // max - 2, since i + 1 must stay inside the array.
-            for (int i = 1; i < (max - 1); i++)
+            for (int i = 0; i < (max - 1); i++)
             {
                 if (emptySpace[i] && !emptySpace[i + 1])
                 {

@@ -342,7 +342,7 @@ namespace BRANELOR.Cyrarex.Util
             // (maxCols 1).
             PreviewText = TextImportWizard.GetPreviewText(_lines,
                                                           1,
-                                                          TextImportWizardData.DelimiterTypes.Added,
+                                                          TextImportWizardData.LineMode.Delimited,
                                                           StartAtRow,
                                                           StopAtFirstBlankLine,
                                                           UseCommentC,

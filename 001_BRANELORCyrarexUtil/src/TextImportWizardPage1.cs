@@ -214,7 +214,7 @@ namespace BRANELOR.Cyrarex.Util
 
             PreviewText = TextImportWizard.GetPreviewText(_lines,
                                                           _maxCols,
-                                                          TextImportWizardData.DelimiterTypes.Added,
+                                                          TextImportWizardData.LineMode.Delimited,
                                                           wizardData.StartAtRow,
                                                           wizardData.StopAtFirstBlankLine,
                                                           wizardData.UseCommentC,

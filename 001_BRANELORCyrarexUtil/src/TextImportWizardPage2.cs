@@ -95,7 +95,7 @@ namespace BRANELOR.Cyrarex.Util
             // the settings saved by page 0.
             PreviewText = TextImportWizard.GetPreviewText(_lines,
                                                           _maxCols,
-                                                          TextImportWizardData.DelimiterTypes.InDataSet,
+                                                          TextImportWizardData.LineMode.FixedWidth,
                                                           wizardData.StartAtRow,
                                                           wizardData.StopAtFirstBlankLine,
                                                           wizardData.UseCommentC,
