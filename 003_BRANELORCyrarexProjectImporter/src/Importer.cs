@@ -152,7 +152,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter {
 			DirectoryHelper DH = new DirectoryHelper(DirV8);
 
 			if (CancelRequested) {
-				return DirectoryRecursorDirective.Terminate;
+				return DirectoryRecursorDirective.Stop;
 			}
 
 			if (!DH.Exists) {
@@ -168,7 +168,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter {
 
 				if (!Ok) {
 					MessageManager.Add(MessageLevel.Error, "Could not create the directory: " + DirV8 + ". Skipping this directory and its subdirectories.");
-					return DirectoryRecursorDirective.NoRecurse;		// Skip the sub-directories
+					return DirectoryRecursorDirective.SkipRestOfDirectory;		// Skip the sub-directories
 				}
 			}
 			else {
@@ -178,7 +178,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter {
 			DirectoryProcessor.ProcessV7Directory(DirV7, DirV8, obj);
 
 			if (CancelRequested) {
-				return DirectoryRecursorDirective.Terminate;
+				return DirectoryRecursorDirective.Stop;
 			}
 			else {
 				return DirectoryRecursorDirective.Continue;

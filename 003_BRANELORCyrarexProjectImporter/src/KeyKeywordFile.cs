@@ -297,17 +297,17 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                 if (!int.TryParse(nodeMatch.Groups["NodeNum"].Value, out nodeNum))
                     continue;
 
-                if (!branelorDoubleParser.TryParse(nodeMatch.Groups["XPos"].Value, ref nodeX))
+                if (!branelorDoubleParser.TryParse(nodeMatch.Groups["XPos"].Value, out nodeX))
                     continue;
 
-                if (!branelorDoubleParser.TryParse(nodeMatch.Groups["YPos"].Value, ref nodeY))
+                if (!branelorDoubleParser.TryParse(nodeMatch.Groups["YPos"].Value, out nodeY))
                     continue;
 
                 double nodeZ = 0.0;
                 // A missing Z group means a two-coordinate node. Z stays 0.
                 if (nodeMatch.Groups["ZPos"].Value.Length > 0)
                 {
-                    if (!branelorDoubleParser.TryParse(nodeMatch.Groups["ZPos"].Value, ref nodeZ))
+                    if (!branelorDoubleParser.TryParse(nodeMatch.Groups["ZPos"].Value, out nodeZ))
                         continue;
                 }
 
@@ -428,7 +428,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
 
                     // Each data line is "element, torsional compliance". Lines that don't parse
                     // are ignored, but the whole *ARTICULATION keyword is still removed below.
-                    if (items.Length >= 2 && int.TryParse(items[0].Trim(), out num) && branelorDoubleParser.TryParse(items[1].Trim(), ref torCompl))
+                    if (items.Length >= 2 && int.TryParse(items[0].Trim(), out num) && branelorDoubleParser.TryParse(items[1].Trim(), out torCompl))
                     {
                         // A compliance of 1e-4 or less is treated as a free hinge. Anything larger
                         // becomes a linear flex joint with that compliance.
@@ -1321,7 +1321,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
 
                         int cmLoc = fixThese[currentSeType];
                         double cmValue = 0.0;
-                        if (cmLoc < numOfItems && branelorDoubleParser.TryParse(items[cmLoc], ref cmValue))
+                        if (cmLoc < numOfItems && branelorDoubleParser.TryParse(items[cmLoc], out cmValue))
                         {
                             if (cmValue == 0.0)
                             {
@@ -1822,14 +1822,14 @@ namespace BRANELOR.Cyrarex.ProjectImporter
 
                         // Zero or unparsable becomes EXCLUDE and exactly "1" becomes INCLUDE. Any
                         // other number is kept as written.
-                        if (!branelorDoubleParser.TryParse(items[4], ref value) || value == 0.0)
+                        if (!branelorDoubleParser.TryParse(items[4], out value) || value == 0.0)
                             items[4] = "CORIOLIS=EXCLUDE";
                         else if (items[4] == "1")
                             items[4] = "CORIOLIS=INCLUDE";
 
                         if (items.Length > 5)
                         {
-                            if (!branelorDoubleParser.TryParse(items[5], ref value) || value == 0.0)
+                            if (!branelorDoubleParser.TryParse(items[5], out value) || value == 0.0)
                                 items[5] = "AXIAL_INERTIA=EXCLUDE";
                             else if (items[5] == "1")
                                 items[5] = "AXIAL_INERTIA=INCLUDE";

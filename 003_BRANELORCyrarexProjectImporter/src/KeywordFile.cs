@@ -591,7 +591,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         /// Sections with no syntax found are left out. Keywords for those sections then go
         /// unmatched and are commented out.
         /// </summary>
-        protected static Dictionary<string, KeywordFileSectionSyntax> GetSyntaxList(IEnumerable<string> Sections)
+        protected static Dictionary<string, KeywordFileSectionSyntax> GetSyntaxList(params string[] Sections)
         {
             // Create a Dictionary of section, name
             Dictionary<string, KeywordFileSectionSyntax> rt = new Dictionary<string, KeywordFileSectionSyntax>();

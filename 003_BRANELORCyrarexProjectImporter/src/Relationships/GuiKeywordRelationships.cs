@@ -7,8 +7,8 @@ namespace BRANELOR.Cyrarex.ProjectImporter.Relationships {
 	[System.SerializableAttribute()]
 	[System.Diagnostics.DebuggerStepThroughAttribute()]
 	[System.ComponentModel.DesignerCategoryAttribute("code")]
-	[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.branelor.example/2009/schemas/GuiKeywordReleationships")]
-	[System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.branelor.example/2009/schemas/GuiKeywordReleationships", IsNullable=false)]
+	[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://schemas.example/2009/schemas/GuiKeywordReleationships")]
+	[System.Xml.Serialization.XmlRootAttribute(Namespace="http://schemas.example/2009/schemas/GuiKeywordReleationships", IsNullable=false)]
 	public class GuiKeywordRelationships {
 		static private GuiKeywordRelationships _relationships;
 
