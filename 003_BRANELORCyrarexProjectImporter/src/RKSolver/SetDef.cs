@@ -28,13 +28,13 @@ namespace BRANELOR.Cyrarex.RKSolver
         }
 
         /// <summary>
-        /// A GEN range that is not made of whole numbers, or whose increment is not positive, is
+        /// A GEN range that is not made of whole ascending numbers with a positive increment is
         /// kept as its two ends.
         /// </summary>
         public void Add(string genStart, string genEnd, string increment)
         {
             int start, end, step;
-            if (!int.TryParse(genStart, out start) || !int.TryParse(genEnd, out end) || !int.TryParse(increment, out step) || step < 1)
+            if (!int.TryParse(genStart, out start) || !int.TryParse(genEnd, out end) || !int.TryParse(increment, out step) || step < 1 || end < start)
             {
                 Add(genStart);
                 Add(genEnd);
