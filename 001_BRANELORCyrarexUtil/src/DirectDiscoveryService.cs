@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Discovery;
+using System.Threading.Tasks;
 
 namespace BRANELOR.Cyrarex.Util
 {
@@ -13,7 +14,7 @@ namespace BRANELOR.Cyrarex.Util
     /// and events.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = true)]
-    internal class DirectDiscoveryService : DiscoveryService
+    internal class DirectDiscoveryService : DiscoveryService, IDirectDiscoveryService
     {
         /// <summary>
         /// The first placeholder takes the version and the second takes the service type name; the
@@ -147,6 +148,44 @@ namespace BRANELOR.Cyrarex.Util
 
         #endregion
 
+        #region DiscoveryService
+
+        /// <summary>
+        /// Services make themselves known through RegisterAddress, not through Find or Resolve:
+        /// those complete at once with no result.
+        /// </summary>
+        protected override IAsyncResult OnBeginFind(FindRequestContext findRequestContext, AsyncCallback callback, object state)
+        {
+            return CompletedResult(callback, state);
+        }
+
+        protected override void OnEndFind(IAsyncResult result)
+        {
+        }
+
+        protected override IAsyncResult OnBeginResolve(ResolveCriteria resolveCriteria, AsyncCallback callback, object state)
+        {
+            return CompletedResult(callback, state);
+        }
+
+        protected override EndpointDiscoveryMetadata OnEndResolve(IAsyncResult result)
+        {
+            return null;
+        }
+
+        private static IAsyncResult CompletedResult(AsyncCallback callback, object state)
+        {
+            var completion = new TaskCompletionSource<EndpointDiscoveryMetadata>(state);
+            completion.SetResult(null);
+            if (callback != null)
+            {
+                callback(completion.Task);
+            }
+            return completion.Task;
+        }
+
+        #endregion
+
         #region ServiceHost Event Handlers
 
         /// <summary>
@@ -247,7 +286,7 @@ namespace BRANELOR.Cyrarex.Util
             {
                 newServiceHost = new ServiceHost(this);
 
-                var discoveryEndPoint = newServiceHost.AddServiceEndpoint(typeof(DiscoveryService),
+                var discoveryEndPoint = newServiceHost.AddServiceEndpoint(typeof(IDirectDiscoveryService),
                     new WSHttpBinding(SecurityMode.Message), address);
 
                 newServiceHost.Opened += OnServiceHostOpened;

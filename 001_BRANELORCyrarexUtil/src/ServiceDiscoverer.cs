@@ -368,6 +368,10 @@ namespace BRANELOR.Cyrarex.Util
                     DebugReport("problem services checker stuck waiting to acquire problem services checker ... doing nothing");
                     _problemServicesChecker.ReleaseMutex(); //lok in case problem services checker thinks it owns the mutex when it is not
                 }
+                else
+                {
+                    _problemServicesChecker.ReleaseMutex();
+                }
             }
             catch { }
             try
@@ -656,7 +660,7 @@ namespace BRANELOR.Cyrarex.Util
 
             // Path segments keep their trailing slash. For example "/v2/" is trimmed to "v2"
             // before it is compared with the version, and the comparison is case sensitive.
-            var containsVersion = null != endpointMetadata.Address.Uri.Segments.FirstOrDefault(s => s.Trim(new[] { IO.Path.AltDirectorySeparatorChar, IO.Path.DirectorySeparatorChar}) == _versionOverride);
+            var containsVersion = null != endpointMetadata.Address.Uri.Segments.FirstOrDefault(s => s.Trim(new[] { IO::Path.AltDirectorySeparatorChar, IO::Path.DirectorySeparatorChar}) == _versionOverride);
 
             // With localOnly set, only endpoints whose host name matches this machine's name pass.
             // When other versions are not allowed, a path segment must also equal the version.
