@@ -1,11 +1,11 @@
 using System.ServiceModel;
 
 /// <summary>
-/// The contract of the outside sign-in service that WsHttpServiceClient calls. Only the client
-/// side is in this library.
+/// The user check service that WsHttpServiceClient calls: each operation answers whether the
+/// user name, or the user name and password, passes the check.
 /// </summary>
 [ServiceContract]
-public interface IServiceContract
+internal interface IServiceContract
 {
     [OperationContract]
     bool ValidateSingle(string UserName);

@@ -1,0 +1,66 @@
+using System;
+using System.ComponentModel;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using BRANELOR.Cyrarex.Util;
+using Xunit;
+
+namespace BRANELOR.Cyrarex.Tests.Discovery
+{
+    public interface IProbeService
+    {
+    }
+
+    public class ServiceDiscovererTests
+    {
+        const BindingFlags Hidden = BindingFlags.Instance | BindingFlags.NonPublic;
+        static readonly ServiceDescriptor[] Probe = { new ServiceDescriptor(typeof(IProbeService), a => null) };
+
+        [Fact]
+        public void DirectDiscoveryHostHoldsItsFirstSlotUntilStopped()
+        {
+            var type = typeof(ServiceDiscoverer).Assembly.GetType("BRANELOR.Cyrarex.Util.DirectDiscoveryService");
+            var service = Activator.CreateInstance(type, Hidden, null, new object[] { new Reporter(), "9.9.1", Probe }, null);
+            var address = "http://localhost:8000/BRANELOR/Cyrarex/9.9.1/Discovery/IProbeService/0/";
+            type.GetMethod("Start", Hidden).Invoke(service, null);
+            try
+            {
+                Assert.ThrowsAny<Win32Exception>(() => Listen(address));
+            }
+            finally
+            {
+                type.GetMethod("Stop", Hidden).Invoke(service, null);
+            }
+            Listen(address);
+        }
+
+        [Fact]
+        public void StopLeavesTheProblemCheckFreeForOtherThreads()
+        {
+            var discoverer = new ServiceDiscoverer("9.9.2", true, false, Probe);
+            discoverer.Stop();
+            var checker = (Mutex)typeof(ServiceDiscoverer).GetField("_problemServicesChecker", Hidden).GetValue(discoverer);
+            bool acquired = false;
+            var other = new Thread(() => { acquired = checker.WaitOne(0); if (acquired) checker.ReleaseMutex(); });
+            other.Start();
+            other.Join();
+            Assert.True(acquired);
+        }
+
+        static void Listen(string prefix)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            listener.Close();
+        }
+
+        class Reporter : IDebugReporter
+        {
+            public void DebugReport(string message, params object[] values)
+            {
+            }
+        }
+    }
+}
