@@ -40,19 +40,25 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                     else
                     {
                         string outputDefKeywordFilePath = MakeOutputFilePath(V8Dir, defFile.FileHelper.StubName, defFile.FileHelper.Extension);
-                        LogManager.AddFormat("Writing file {0}", true, outputDefKeywordFilePath);
-                        // The writer is not in a using block, so an exception in Write leaves the
-                        // file handle open until it is collected.
-                        StreamWriter StreamW = new StreamWriter(outputDefKeywordFilePath);
-                        // Duplicates are removed just before writing, so the file on disk never
-                        // holds them.
-                        vFile.RemoveDuplicateKeywords();
-                        vFile.Write(StreamW);
-                        StreamW.Close();
-                        StreamW.Dispose();
+                        WriteKeywordFile(vFile, outputDefKeywordFilePath);
                     }
                 }
             }
+        }
+
+        private static void WriteKeywordFile(KeywordFile vFile, string outputDefKeywordFilePath)
+        {
+            LogManager.AddFormat("Writing file {0}", true, outputDefKeywordFilePath);
+            // The writer is not in a using block, so an exception in Write leaves the
+            // file handle open until it is collected.
+            StreamWriter StreamW = new StreamWriter(outputDefKeywordFilePath);
+            // Duplicates are removed and the sections put in V8 order just before writing, so
+            // the file on disk never holds duplicates.
+            vFile.RemoveDuplicateKeywords();
+            vFile.SortSectionsV8Order();
+            vFile.Write(StreamW);
+            StreamW.Close();
+            StreamW.Dispose();
         }
 
         /* In V8, for the FLX to be in the project explorer tree, the FLX must be kFX. Note that the file compares to FLX extension 

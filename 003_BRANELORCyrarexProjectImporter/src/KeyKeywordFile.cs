@@ -1533,7 +1533,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             kwElSet.Append(allLinesExceptSetLine);
 
             // Prefer $MODEL, initial static
-            KeywordFileSection modelSection = Sections.FirstOrDefault(p => p.Name.Equals("$MODEL", StringComparison.OrdinalIgnoreCase));
+            KeywordFileSection modelSection = Sections.FirstOrDefault(p => "$MODEL".Equals(p.Name, StringComparison.OrdinalIgnoreCase));
             if (modelSection != null)
             {
                 modelSection.Add(kwElSet);

@@ -133,8 +133,8 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         }
 
         /// <summary>
-        /// Comments out the header lines and every keyword. The keywords get no reason line of
-        /// their own, because null is passed.
+        /// Comments out the header lines and every keyword not marked PreventAutoCommentOut. The
+        /// keywords get no reason line of their own, because null is passed.
         /// </summary>
         public void CommentOut(string Reason)
         {
@@ -148,7 +148,8 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                 if (!KeywordFile.CommentLinePattern.Match(NonKeywordContent[i]).Success)
                     NonKeywordContent[i] = "C " + NonKeywordContent[i];
             foreach (Keyword kw in Keywords)
-                kw.CommentOut(null);
+                if (!kw.PreventAutoCommentOut)
+                    kw.CommentOut(null);
         }
     }
 }

@@ -121,8 +121,9 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             if (Dispatcher != null)
             {
                 // BeginInvoke queues the add asynchronously on the UI thread. A message may
-                // therefore not yet be visible when Add returns.
-                Dispatcher.BeginInvoke((Action)(() =>
+                // therefore not yet be visible when Add returns. The priority is given, as Mono's
+                // Dispatcher has only that form of BeginInvoke.
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                 {
                     _messages.Add(new MessageInfo(Lvl, Msg));
                 }));

@@ -105,8 +105,9 @@ public class SptKeywordFile  : KeywordFile
 	/// <param name="kfs"></param>
 	private void ProcessTimeKeyword(KeywordFileSection kfs)
 	{
-		// START and END values are collected across all *TIME keywords. The first match of each
-		// wins, and every *TIME is then rewritten with the same pair.
+		// START and END values are collected across all *TIME keywords and the first match of each
+		// wins. The first *TIME is then rewritten with the pair; the others are left empty, so
+		// that RemoveDuplicateKeywords drops them before writing.
 		List<Keyword>	keywords = FindKeywords("*TIME");
 		System.Text.RegularExpressions.Regex	startRegex   = new System.Text.RegularExpressions.Regex(@"^\s+START\s*=(?<StartTime>.*)$");
 		System.Text.RegularExpressions.Regex	endRegex     = new System.Text.RegularExpressions.Regex(@"^\s+END\s*=(?<EndTime>.*)$");
@@ -116,11 +117,10 @@ public class SptKeywordFile  : KeywordFile
 
 		foreach (Keyword kw in keywords)
 		{
-			// A null keyword or one with only its keyword line ends the whole method, so any later
-			// *TIME keywords are left untouched.
+			// A keyword with only its keyword line holds no START or END to read.
 			if (kw == null || kw.LineCount() < 2)
 			{
-				return;
+				continue;
 			}
 
 			int	line = kw.NextContentLineAfter(0);
@@ -161,6 +161,11 @@ public class SptKeywordFile  : KeywordFile
 			}
 
 			// Remove all the content in the keyword.
+			kw.ClearContent();
+		}
+
+		foreach (Keyword kw in keywords.Take(1))
+		{
 			kw.ClearContent();
 
 			// Construct the new *TIME keyword.

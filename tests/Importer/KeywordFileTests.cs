@@ -18,7 +18,7 @@ namespace BRANELOR.Cyrarex.Tests.Importer
         public void KymRenamesDisplacedToRestartAndCommentsOutUnknownKeywords()
         {
             string v8 = V7Files.Convert(ft => new KymKeywordFile(ft, null), ".kym", "*DISPLACED| LAST=run0|*BOGUS| 1");
-            Assert.Equal("C Unsupported Content|C Unsupported Keyword|C *BOGUS|C  1|$MODES|*RESTART| LAST=run0|", v8);
+            Assert.Equal("$MODES|*RESTART| LAST=run0|C Unsupported Content|C Unsupported Keyword|C *BOGUS|C  1|", v8);
         }
 
         [Fact]
@@ -33,7 +33,7 @@ namespace BRANELOR.Cyrarex.Tests.Importer
         {
             string v8 = V7Files.Convert(ft => new PstKeywordFile(ft, null), ".pst", "*SNAPSHOT| TYPE=STRUCTURE| 1| TYPE=TENSION|*RAO,OPTION=H| 1, 2|*VIEWPOINT| 1, 2");
             Assert.Contains("C Obsolete Keyword|", v8);
-            Assert.EndsWith("$DATABASE POSTPROCESSING|*SNAPSHOT| TYPE=TENSION|*RAO| 1, 2| OPTION=H|*RESTART| LAST=run1.keyx|", v8);
+            Assert.StartsWith("$DATABASE POSTPROCESSING|*SNAPSHOT| TYPE=TENSION|*RAO| 1, 2| OPTION=H|*RESTART| LAST=run1.keyx|", v8);
         }
 
         [Fact]
@@ -55,8 +55,8 @@ namespace BRANELOR.Cyrarex.Tests.Importer
         public void HisTurnsTheFilListIntoSeastateFiles()
         {
             string v8 = V7Files.Convert(ft => new HisKeywordFile(ft, null), ".his", "*PLOT| 1", ".fil", "a.wav|60|\"b.wav\"|40");
-            Assert.EndsWith("$HISTOGRAM|*SEASTATE FILES| FILE=\"a.wav\"| PERCENT=60| FILE=\"b.wav\"| PERCENT=40|", v8);
-            Assert.StartsWith("C Unsupported Content|C Unsupported Keyword|C *PLOT|", v8);
+            Assert.StartsWith("$HISTOGRAM|*SEASTATE FILES| FILE=\"a.wav\"| PERCENT=60| FILE=\"b.wav\"| PERCENT=40|", v8);
+            Assert.EndsWith("|C Unsupported Content|C Unsupported Keyword|C *PLOT|C  1|", v8);
         }
 
         [Fact]

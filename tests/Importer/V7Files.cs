@@ -11,7 +11,7 @@ namespace BRANELOR.Cyrarex.Tests.Importer
     /// <summary>
     /// Writes a V7 file group (extension, text, extension, text...) as run1.* in a new folder,
     /// converts it with the given KeywordFile class (made with no Importer, as WPF types don't
-    /// load under Mono) and returns the V8 text.
+    /// load under Mono), writes it as DirectoryProcessor does and returns the V8 text.
     /// </summary>
     internal static class V7Files
     {
@@ -51,8 +51,8 @@ namespace BRANELOR.Cyrarex.Tests.Importer
             KeywordFile kf = make(files[0]);
             Assert.True(kf.ReadAndProcess(files));
             string output = Path.Combine(dir, "out.keyx");
-            using (StreamWriter writer = new StreamWriter(output))
-                kf.Write(writer);
+            typeof(KeywordFile).Assembly.GetType("BRANELOR.Cyrarex.ProjectImporter.DirectoryProcessor")
+                .GetMethod("WriteKeywordFile", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { kf, output });
             return File.ReadAllText(output).Replace("\r\n", "\n").Replace("\n", "|");
         }
     }

@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using BRANELOR.Cyrarex.ProjectImporter;
+using Xunit;
+
+namespace BRANELOR.Cyrarex.Tests.Importer
+{
+    // Lines are joined with '|' in both the V7 input and the expected V8 text.
+    public class ConversionTests
+    {
+        [Fact]
+        public void GuiFileGivesItsKeywordFileThroughTheGenerator()
+        {
+            string gui = Path.Combine(V7Files.NewFolder(), "run1.gui");
+            File.WriteAllText(gui, "*PRINT\n 10, 5\n");
+            MethodInfo generate = typeof(KeywordFile).Assembly.GetType("BRANELOR.Cyrarex.ProjectImporter.GUIFileGenerator")
+                .GetMethod("GenerateKeywordFiles", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(string) }, null);
+            List<string> paths = (List<string>)generate.Invoke(null, new object[] { gui });
+            Assert.Equal(new[] { Path.ChangeExtension(gui, ".key") }, paths);
+            Assert.Equal("*PRINT\n 10, 5\n", File.ReadAllText(paths[0]));
+            Assert.Empty((List<string>)generate.Invoke(null, new object[] { gui + ".gui" }));
+        }
+
+        [Fact]
+        public void SectionsAreWrittenInV8Order()
+        {
+            string v8 = V7Files.Convert(ft => new KeyKeywordFile(ft, null), ".key", "*PRINT| 10, 5|*GUIDE SURFACE| VESSEL=NONE, SET=G1");
+            Assert.Equal("$MODEL|*GUIDE| SET=G1|$LOAD CASE|*PRINT| START=10, INCREMENT=5|", v8);
+        }
+
+        [Fact]
+        public void IncludesOfAFileWithNoSectionsStayDirectives()
+        {
+            string v8 = V7Files.Convert(ft => new KeyKeywordFile(ft, null), ".key", "*INCLUDE| FILE=/a.inc|*PRINT| 10, 5");
+            Assert.EndsWith("|#INCLUDE /a.inc|", v8);
+        }
+
+        [Fact]
+        public void DatabaseElementsWithNoSetBecomeAnElementSet()
+        {
+            string v8 = V7Files.Convert(ft => new KeyKeywordFile(ft, null), ".key", "*DATABASE| TIME=ALL| ELEMENTS| 1, 10");
+            Assert.Equal("$MODEL|*ELEMENT SETS| SET=DatabaseContents| 1, 10|$LOAD CASE|*DATABASE| TIME=ALL|*DATABASE CONTENT| SET=DatabaseContents|", v8);
+        }
+
+        [Fact]
+        public void SptKeepsOneTimeKeywordWithTheFirstStartAndEnd()
+        {
+            string v8 = V7Files.Convert(ft => new SptKeywordFile(ft, null), ".spt", "*TIME| 0|*TIME| END=20|*TIME| START=10| END=30");
+            Assert.Equal("$SUMMARY POSTPROCESSING|*TIME| START=10| END=20|*RESTART| LAST=run1.keyx|", v8);
+        }
+    }
+}
