@@ -307,7 +307,7 @@ namespace BRANELOR.Cyrarex.Util
                     // When the property is absent, 2 is passed; neither converter maps 2, so it
                     // shows as "?".
                     gfxProps["CurrentBitsPerPixel"] = ConvertGfxColorDepth(dict.ContainsKey("CurrentBitsPerPixel") ? Convert.ToUInt16(dict["CurrentBitsPerPixel"]) : (ushort)2);
-                    gfxProps["AcceleratorCapabilities"] = ConvertGfxCaps(dict.ContainsKey("AcceleratorCapabilities") ? (ushort)dict["AcceleratorCapabilities"] : 2);
+                    gfxProps["AcceleratorCapabilities"] = ConvertGfxCaps(dict.ContainsKey("AcceleratorCapabilities") && dict["AcceleratorCapabilities"] is ushort[] caps && caps.Length > 0 ? caps[0] : 2);
                     gfxProps["CurrentHorizontalResolution"] = dict.ContainsKey("CurrentHorizontalResolution") ? Convert.ToString(dict["CurrentHorizontalResolution"]) : string.Empty;
                     gfxProps["CurrentVerticalResolution"] = dict.ContainsKey("CurrentVerticalResolution") ? Convert.ToString(dict["CurrentVerticalResolution"]) : string.Empty;
                     gfxProps["CurrentRefreshRate"] = dict.ContainsKey("CurrentRefreshRate") ? Convert.ToString(dict["CurrentRefreshRate"]) : string.Empty;

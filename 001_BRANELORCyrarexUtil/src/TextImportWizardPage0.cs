@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 
 namespace BRANELOR.Cyrarex.Util
@@ -67,6 +68,7 @@ namespace BRANELOR.Cyrarex.Util
 
         #region Public
 
+        [DisplayName("Delimited")]
         public bool Radio1Checked
         {
             get { return _radio1Checked; }
@@ -86,6 +88,7 @@ namespace BRANELOR.Cyrarex.Util
             }
         }
 
+        [DisplayName("Fixed width")]
         public bool Radio2Checked
         {
             get { return _radio2Checked; }
@@ -337,7 +340,7 @@ namespace BRANELOR.Cyrarex.Util
 
         private void UpdatePreviewText()
         {
-            // This preview shows only row and comment filtering. Delimiters are fixed to Added
+            // This preview shows only row and comment filtering. The mode is fixed to Delimited
             // with every delimiter flag off, so each line should appear as a single column
             // (maxCols 1).
             PreviewText = TextImportWizard.GetPreviewText(_lines,

@@ -16,6 +16,8 @@ namespace BRANELOR.Cyrarex.Tests.Util
             Assert.Matches(either, "MODEL.KEY");
             Assert.Matches(either, "model.fil");
             Assert.DoesNotMatch(either, "model.pst");
+            Assert.DoesNotMatch(either, "model.key.bak");
+            Assert.DoesNotMatch(CommonOperations.WildcardToRegex("*.key|x*"), "ax.txt");
         }
 
         [Fact]

@@ -535,7 +535,7 @@ namespace BRANELOR.Cyrarex.Util.IO
 
         /// <summary>
         /// Parts separated by "|" are ORed together. A part with no "*" or "?" becomes "*part*", so
-        /// "abc" matches any name that contains "abc". An empty or null input produces "(^|\\)$".
+        /// "abc" matches any name that contains "abc". An empty or null input produces "(^|\\)(?:)$".
         /// </summary>
         public static Regex WildcardToRegex(string wildcard)
         {
@@ -545,7 +545,7 @@ namespace BRANELOR.Cyrarex.Util.IO
             }
 
             IEnumerable<string> wildcards = wildcard.Split('|').Select(w => w.Trim()).Distinct().Where(w => !String.IsNullOrWhiteSpace(w));
-            StringBuilder regexString = new StringBuilder(@"(^|\\)");
+            StringBuilder regexString = new StringBuilder(@"(^|\\)(?:");
             int prefixLength = regexString.Length;
 
             // Iterate over the wildcards splitted by '|' (OR)
@@ -569,7 +569,7 @@ namespace BRANELOR.Cyrarex.Util.IO
             }
 
             // Regex.Escape() will escape the *'s and the ?'s, replacing them with \* and \?, so replace them back with .* and . respectively
-            regexString.Append('$');
+            regexString.Append(")$");
             return new Regex(regexString.ToString(), RegexOptions.Compiled | RegexOptions.IgnoreCase);
         }
 
