@@ -153,8 +153,9 @@ namespace BRANELOR.Analytics {
 		private static void timer_Tick(Object state) {
 			// Only peak values are refreshed here. Current values are read once, while the report
 			// is built.
-			Process proc = Process.GetCurrentProcess();
-			getPeakMemoryValue(proc);
+			using (Process proc = Process.GetCurrentProcess()) {
+				getPeakMemoryValue(proc);
+			}
 		}
 
 		/// <summary>

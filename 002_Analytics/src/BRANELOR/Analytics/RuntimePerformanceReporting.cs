@@ -115,10 +115,12 @@ namespace BRANELOR.Analytics
 				cmd.Parameters.AddWithValue("@ppTime", preprocessorTime);
 				cmd.Parameters.AddWithValue("@analysisTime", analysisTime);
 				cmd.ExecuteNonQuery();
-
-				dbConnection.Close();
 			}
 			catch { }
+			finally
+			{
+				dbConnection.Close();
+			}
 		}
 
 		/// <summary>
@@ -133,16 +135,18 @@ namespace BRANELOR.Analytics
 				if (!File.Exists(DatabasePath))
 					SQLiteConnection.CreateFile(DatabasePath);
 
-				SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + DatabasePath + ";Version=3;");
-				dbConnection.Open();
+				using (SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + DatabasePath + ";Version=3;"))
+				{
+					dbConnection.Open();
 
-				SQLiteCommand cmd = new SQLiteCommand("create table if not exists pm_analysis (keyword_file text, pp_time integer, analysis_time integer)", dbConnection);
-				cmd.ExecuteNonQuery();
+					SQLiteCommand cmd = new SQLiteCommand("create table if not exists pm_analysis (keyword_file text, pp_time integer, analysis_time integer)", dbConnection);
+					cmd.ExecuteNonQuery();
 
-				cmd = new SQLiteCommand("create table if not exists performance_statistics (name text, value integer, recorded_at datetime)", dbConnection);
-				cmd.ExecuteNonQuery();
+					cmd = new SQLiteCommand("create table if not exists performance_statistics (name text, value integer, recorded_at datetime)", dbConnection);
+					cmd.ExecuteNonQuery();
 
-				dbConnection.Close();
+					dbConnection.Close();
+				}
 
 				return true;
 			}

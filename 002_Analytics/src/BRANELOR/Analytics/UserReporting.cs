@@ -36,9 +36,13 @@ namespace BRANELOR.Analytics
                         try
                         {
                             // If the lock is not obtained within the timeout, or waiting throws,
-                            // the report is dropped rather than blocking the worker.
+                            // the report is dropped rather than blocking the worker. A lock left
+                            // by a writer that died is owned now and is used.
                             if (!mutex.WaitOne(Settings.Default.Report_Timeout))
                                 return;
+                        }
+                        catch (AbandonedMutexException)
+                        {
                         }
                         catch
                         {
