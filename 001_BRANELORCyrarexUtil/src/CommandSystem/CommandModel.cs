@@ -207,7 +207,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
       {
         // Without a given command a new unnamed one is created, so Command is never null after
         // construction and later code reads it without checks.
-        Command = new RoutedUICommand(string.Empty, string.Empty, typeof(CommandModel));
+        Command = new RoutedUICommand();
       }
 
       if (inputGestures != null)

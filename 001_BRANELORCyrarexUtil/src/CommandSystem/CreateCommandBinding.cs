@@ -42,10 +42,10 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 			if (el != null) {
 				CreateCommandBinding ccb = el.ReadLocalValue(CommandBindingProperty) as CreateCommandBinding;
 
-				// Clearing runs from GetCommand, which already returns the new value; the old
-				// tree's subscriptions are therefore not walked here.
+				// GetCommand already returns the new value, so the old tree's subscriptions are
+				// cleared from e.OldValue and only the new tree is subscribed.
 				if (e.OldValue != null && ccb != null) {
-					ccb.ClearSubscriptions();
+					ccb.ClearSubscriptions(((CommandModel)e.OldValue).SubCommands);
 				}
 
 				if (e.NewValue != null) {
@@ -53,7 +53,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 						ccb = new CreateCommandBinding(el);
 						el.SetValue(CommandBindingProperty, ccb);
 					}
-					ccb.AddSubscriptions();
+					ccb.AddSubscriptions(((CommandModel)e.NewValue).SubCommands);
 				}
 				else if (ccb != null) {
 					ccb.ClearFrameworkElement();
@@ -81,7 +81,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 				CreateCommandBinding ccb = el.ReadLocalValue(CommandBindingProperty) as CreateCommandBinding;
 
 				if (e.OldValue != null && ccb != null) {
-					ccb.ClearSubscriptions();
+					ccb.ClearSubscriptions(e.OldValue as IEnumerable<CommandModel>);
 				}
 
 				if (e.NewValue != null) {
@@ -89,7 +89,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 						ccb = new CreateCommandBinding(el);
 						el.SetValue(CommandBindingProperty, ccb);
 					}
-					ccb.AddSubscriptions();
+					ccb.AddSubscriptions(e.NewValue as IEnumerable<CommandModel>);
 				}
 				else if (ccb != null) {
 					ccb.ClearFrameworkElement();
