@@ -55,7 +55,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 					}
 					ccb.AddSubscriptions(((CommandModel)e.NewValue).SubCommands);
 				}
-				else if (ccb != null) {
+				else if (ccb != null && GetCommands(el) == null) {
 					ccb.ClearFrameworkElement();
 					el.SetValue(CommandBindingProperty, DependencyProperty.UnsetValue);
 				}
@@ -91,7 +91,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 					}
 					ccb.AddSubscriptions(e.NewValue as IEnumerable<CommandModel>);
 				}
-				else if (ccb != null) {
+				else if (ccb != null && GetCommand(el) == null) {
 					ccb.ClearFrameworkElement();
 					el.SetValue(CommandBindingProperty, DependencyProperty.UnsetValue);
 				}
@@ -123,10 +123,15 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 						AddDynamicCommands(d, newItems);
 					}
 					break;
-				// A Reset carries no OldItems, so the bindings to remove cannot be known. The code
-				// throws instead of leaving stale CommandBindings behind.
+				// A Reset carries no OldItems, so the bindings of removed items cannot be known and
+				// stay behind; the items the collection still holds are bound and subscribed anew.
 				case NotifyCollectionChangedAction.Reset:
-					throw new NotSupportedException("You are not allowed to reset the collection as a dependency property value. Please create a new collection object instead.");
+					IEnumerable<CommandModel> items = sender as IEnumerable<CommandModel>;
+					RemoveDynamicCommands(d, items);
+					ClearSubscriptions(items);
+					AddSubscriptions(items);
+					AddDynamicCommands(d, items);
+					break;
 				// A move changes no membership, so the bindings and subscriptions stay valid.
 				case NotifyCollectionChangedAction.Move:
 					// You can't move the contents of a dependency property collection. For that reason, nothing needs to be done here.
@@ -276,12 +281,13 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 
 		private static void RemoveDynamicCommand(UIElement el, CommandModel cmd) {
 			if ((el != null) && (cmd != null)) {
-				RemoveDynamicCommands(el, GetCommandModelList(cmd));
+				RemoveDynamicCommands(el, new CommandModel[] { cmd });
 			}
 		}
 
 		private static void RemoveDynamicCommands(UIElement el, IEnumerable<CommandModel> cmds) {
 			if ((el != null) && (cmds != null)) {
+				cmds = CreateCommandBinding.GetCommandModelList(cmds);
 				// The matching bindings are collected into a list first, because CommandBindings
 				// cannot be changed while it is being enumerated. A binding matches when a model's
 				// Command equals its Command.
