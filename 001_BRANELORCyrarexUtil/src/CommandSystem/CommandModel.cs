@@ -731,7 +731,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
       foreach (string text in Command.InputGestures.OfType<KeyGesture>().Select(_ => _.DisplayString).Distinct())
       {
         // The space is skipped when the name is empty, so the text begins directly with "(".
-        if (shortcutBuilder.Length > 0)
+        if (firstShortCut && shortcutBuilder.Length > 0)
           shortcutBuilder.Append(' ');
         shortcutBuilder.Append(firstShortCut ? '(' : '/');
         shortcutBuilder.Append(text);

@@ -302,7 +302,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 
 		private static void AddDynamicCommand(UIElement el, CommandModel cmd) {
 			if ((el != null) && (cmd != null)) {
-				AddDynamicCommands(el, GetCommandModelList(cmd));
+				AddDynamicCommands(el, new CommandModel[] { cmd });
 			}
 		}
 
