@@ -42,10 +42,10 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 			if (el != null) {
 				CreateCommandBinding ccb = el.ReadLocalValue(CommandBindingProperty) as CreateCommandBinding;
 
-				// Clearing runs from GetCommand, which already returns the new value; the old
-				// tree's subscriptions are therefore not walked here.
+				// GetCommand already returns the new value, so the old tree's subscriptions are
+				// cleared from e.OldValue and only the new tree is subscribed.
 				if (e.OldValue != null && ccb != null) {
-					ccb.ClearSubscriptions();
+					ccb.ClearSubscriptions(((CommandModel)e.OldValue).SubCommands);
 				}
 
 				if (e.NewValue != null) {
@@ -53,9 +53,9 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 						ccb = new CreateCommandBinding(el);
 						el.SetValue(CommandBindingProperty, ccb);
 					}
-					ccb.AddSubscriptions();
+					ccb.AddSubscriptions(((CommandModel)e.NewValue).SubCommands);
 				}
-				else if (ccb != null) {
+				else if (ccb != null && GetCommands(el) == null) {
 					ccb.ClearFrameworkElement();
 					el.SetValue(CommandBindingProperty, DependencyProperty.UnsetValue);
 				}
@@ -81,7 +81,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 				CreateCommandBinding ccb = el.ReadLocalValue(CommandBindingProperty) as CreateCommandBinding;
 
 				if (e.OldValue != null && ccb != null) {
-					ccb.ClearSubscriptions();
+					ccb.ClearSubscriptions(e.OldValue as IEnumerable<CommandModel>);
 				}
 
 				if (e.NewValue != null) {
@@ -89,9 +89,9 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 						ccb = new CreateCommandBinding(el);
 						el.SetValue(CommandBindingProperty, ccb);
 					}
-					ccb.AddSubscriptions();
+					ccb.AddSubscriptions(e.NewValue as IEnumerable<CommandModel>);
 				}
-				else if (ccb != null) {
+				else if (ccb != null && GetCommand(el) == null) {
 					ccb.ClearFrameworkElement();
 					el.SetValue(CommandBindingProperty, DependencyProperty.UnsetValue);
 				}
@@ -123,10 +123,15 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 						AddDynamicCommands(d, newItems);
 					}
 					break;
-				// A Reset carries no OldItems, so the bindings to remove cannot be known. The code
-				// throws instead of leaving stale CommandBindings behind.
+				// A Reset carries no OldItems, so the bindings of removed items cannot be known and
+				// stay behind; the items the collection still holds are bound and subscribed anew.
 				case NotifyCollectionChangedAction.Reset:
-					throw new NotSupportedException("You are not allowed to reset the collection as a dependency property value. Please create a new collection object instead.");
+					IEnumerable<CommandModel> items = sender as IEnumerable<CommandModel>;
+					RemoveDynamicCommands(d, items);
+					ClearSubscriptions(items);
+					AddSubscriptions(items);
+					AddDynamicCommands(d, items);
+					break;
 				// A move changes no membership, so the bindings and subscriptions stay valid.
 				case NotifyCollectionChangedAction.Move:
 					// You can't move the contents of a dependency property collection. For that reason, nothing needs to be done here.
@@ -276,12 +281,13 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 
 		private static void RemoveDynamicCommand(UIElement el, CommandModel cmd) {
 			if ((el != null) && (cmd != null)) {
-				RemoveDynamicCommands(el, GetCommandModelList(cmd));
+				RemoveDynamicCommands(el, new CommandModel[] { cmd });
 			}
 		}
 
 		private static void RemoveDynamicCommands(UIElement el, IEnumerable<CommandModel> cmds) {
 			if ((el != null) && (cmds != null)) {
+				cmds = CreateCommandBinding.GetCommandModelList(cmds);
 				// The matching bindings are collected into a list first, because CommandBindings
 				// cannot be changed while it is being enumerated. A binding matches when a model's
 				// Command equals its Command.
@@ -296,7 +302,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 
 		private static void AddDynamicCommand(UIElement el, CommandModel cmd) {
 			if ((el != null) && (cmd != null)) {
-				AddDynamicCommands(el, GetCommandModelList(cmd));
+				AddDynamicCommands(el, new CommandModel[] { cmd });
 			}
 		}
 
