@@ -42,9 +42,11 @@ namespace BRANELOR.Cyrarex.Util
 				return null;
 			}
 			DateTime time;
-			// If the text cannot be parsed, TryParse leaves time at DateTime.MinValue, and that
-			// value is returned rather than null.
-			DateTime.TryParse ((string)value, out time);
+			// Text that cannot be parsed gives UnsetValue, so the binding reports a conversion
+			// error and the source keeps its value.
+			if (!DateTime.TryParse ((string)value, out time)) {
+				return System.Windows.DependencyProperty.UnsetValue;
+			}
 			return time;
 		}
 	}

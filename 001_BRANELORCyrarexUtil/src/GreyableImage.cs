@@ -236,7 +236,7 @@ namespace BRANELOR.Cyrarex.Util
             {
                 string rootPath = @"/Resources/Images/";
                 url = rootPath + url.TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-                u = new Uri(url);
+                u = new Uri(url, UriKind.Relative);
             }
             return u;
         }

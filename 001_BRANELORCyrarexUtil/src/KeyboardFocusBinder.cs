@@ -10,6 +10,7 @@ namespace BRANELOR.Cyrarex.Util
     public class KeyboardFocusBinder
     {
         private FrameworkElement sender;
+        private DependencyObject target;
 
         public KeyboardFocusBinder(FrameworkElement element)
         {
@@ -17,14 +18,14 @@ namespace BRANELOR.Cyrarex.Util
             this.sender.Unloaded += this.sender_Unloaded;
 
             // The binding is made only once, at construction, to the target current at that time.
-            DependencyObject target = GetBindFocusTo(this.sender);
-            if (target != null)
+            this.target = GetBindFocusTo(this.sender);
+            if (this.target != null)
             {
                 Binding b = new Binding("IsKeyboardFocusWithin");
                 b.Source = this.sender;
                 b.Mode = BindingMode.OneWay;
 
-                BindingOperations.SetBinding(target, KeyboardFocusBinder.IsKeyboardFocusWithinProperty, b);
+                BindingOperations.SetBinding(this.target, KeyboardFocusBinder.IsKeyboardFocusWithinProperty, b);
             }
         }
 
@@ -109,7 +110,8 @@ namespace BRANELOR.Cyrarex.Util
             if (this.sender != null)
             {
                 this.sender.Unloaded -= this.sender_Unloaded;
-                var target = GetBindFocusTo(this.sender);
+                // The target bound at construction; BindFocusTo may already hold its new value.
+                var target = this.target;
                 if (target != null)
                 {
                     BindingOperations.ClearBinding(target, KeyboardFocusBinder.IsKeyboardFocusWithinProperty);

@@ -148,10 +148,10 @@ namespace BRANELOR.Cyrarex.Util
 		}
 		private void ReceiveTextCompositionEvent(object sender, TextCompositionEventArgs e)
 		{ 
-			// Builds the text as it would read after the input: the prefix up to the caret, the
+			// Builds the text as it would read after the input: the prefix up to the selection, the
 			// typed text, then the rest; with a selection, the selected span is replaced. For
 			// "12|34" with "5" typed, the candidate is "12534".
-			string text = m_txbTextBox.Text.Substring(0, m_txbTextBox.CaretIndex)
+			string text = m_txbTextBox.Text.Substring(0, m_txbTextBox.SelectionStart)
 				+ e.Text;
 
 			if (m_txbTextBox.SelectionLength > 0)
