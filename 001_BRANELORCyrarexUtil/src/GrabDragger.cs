@@ -373,7 +373,7 @@ namespace BRANELOR.Cyrarex.Util
                     sv = d as ScrollViewer;
                     if (sv.ExtentHeight > sv.ViewportHeight || sv.ExtentWidth > sv.ViewportWidth)
                     {
-                        return (0 == sv.ViewportHeight || 0 == sv.ExtentWidth) ? false : true;
+                        return (0 == sv.ViewportHeight || 0 == sv.ViewportWidth) ? false : true;
                     }
                 }
                 d = VisualTreeHelper.GetParent(d);

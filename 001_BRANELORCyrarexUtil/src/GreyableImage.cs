@@ -157,12 +157,11 @@ namespace BRANELOR.Cyrarex.Util
 
         private void CreateGreyScaleImage()
         {
+            // Both start as the original, and a null Source clears them. If conversion fails or
+            // returns early, the disabled state shows the colour image under the dimming mask.
+            greyedImageSource = coloredImageSource = Source;
             if (null == Source)
                 return;
-
-            // Both start as the original. If conversion fails or returns early, the disabled state
-            // shows the colour image under the dimming mask.
-            greyedImageSource = coloredImageSource = Source;
 
             try
             {

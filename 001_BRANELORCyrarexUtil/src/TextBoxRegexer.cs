@@ -112,7 +112,7 @@ namespace BRANELOR.Cyrarex.Util
 					}
 
 					// An invalid pattern is swallowed and the previous Regex stays in effect; on
-					// the first assignment m_regex stays null.
+					// the first assignment m_regex stays null and input is not filtered.
 					try { 
 						txbRegexer.m_regex = new Regex(e.NewValue as string, RegexOptions.Compiled); 
 					}
@@ -165,7 +165,7 @@ namespace BRANELOR.Cyrarex.Util
 
 			// Setting Handled stops the input from reaching the TextBox, so nonmatching text is
 			// never inserted.
-			e.Handled = !m_regex.IsMatch(text);
+			e.Handled = m_regex != null && !m_regex.IsMatch(text);
 		} 
 		/// <summary>
 		/// Deletions do not raise PreviewTextInput, so Backspace and Delete are checked here
@@ -194,7 +194,7 @@ namespace BRANELOR.Cyrarex.Util
 					return;
 				}
 
-				e.Handled = !m_regex.IsMatch(text);
+				e.Handled = m_regex != null && !m_regex.IsMatch(text);
 			}
 		}
 

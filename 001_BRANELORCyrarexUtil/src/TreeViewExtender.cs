@@ -205,6 +205,22 @@ namespace BRANELOR.Cyrarex.Util
             // calls are not echoed back onto the containers.
             if (_bAvoidCollectionChanged) { return; }
 
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                // A Reset names no items, so every realized container is unmarked and the items
+                // still in the list are marked again.
+                ClearIsSelected(_tv);
+                foreach (object item in (IList)d)
+                {
+                    TreeViewItem tvi = GetTreeViewItem(_tv, item);
+
+                    if (tvi != null)
+                    {
+                        SetIsSelected(tvi, true);
+                    }
+                }
+            }
+
             if (e.OldItems != null)
             {
                 foreach (object item in e.OldItems)
@@ -409,12 +425,12 @@ namespace BRANELOR.Cyrarex.Util
                 WeakEventManagerBase<EventManagers.MouseRightButtonDownManager, TreeView>.RemoveListener(_tv, this);
                 WeakEventManagerBase<EventManagers.PreviewKeyDownManager, TreeView>.RemoveListener(_tv, this);
 
-                // Clearing SelectedItems locally re-enters SelectedItemsChanged with a null value.
-                // At that point the local Owner value is already cleared, so the extender is not
-                // torn down twice.
+                // SetCurrentValue leaves a binding on SelectedItems in place, so a later list from
+                // its source creates a new extender. The local Owner value is already cleared, so
+                // the extender is not torn down twice.
                 _tv.RemoveHandler(ScrollViewer.ScrollChangedEvent, ScrollChangedEvent());
                 _tv.SetValue(OwnerProperty, DependencyProperty.UnsetValue);
-                _tv.SetValue(SelectedItemsProperty, DependencyProperty.UnsetValue);
+                _tv.SetCurrentValue(SelectedItemsProperty, null);
                 _tv.SetValue(StartingSelectedItemProperty, DependencyProperty.UnsetValue);
 
                 _bAvoidCollectionChanged = false;
@@ -522,6 +538,23 @@ namespace BRANELOR.Cyrarex.Util
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Unmarks every realized container below item.
+        /// </summary>
+        private void ClearIsSelected(ItemsControl item)
+        {
+            foreach (object subItem in item.Items)
+            {
+                TreeViewItem tvi = item.ItemContainerGenerator.ContainerFromItem(subItem) as TreeViewItem;
+
+                if (tvi != null)
+                {
+                    SetIsSelected(tvi, false);
+                    ClearIsSelected(tvi);
+                }
+            }
         }
 
         /// <summary>
