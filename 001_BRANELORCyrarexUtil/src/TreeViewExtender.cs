@@ -167,6 +167,10 @@ namespace BRANELOR.Cyrarex.Util
                     if (tv.ReadLocalValue(OwnerProperty) != DependencyProperty.UnsetValue)
                     {
                         TreeViewExtender treeViewEx = (TreeViewExtender)tv.ReadLocalValue(OwnerProperty);
+                        if (e.OldValue is INotifyCollectionChanged)
+                        {
+                            (e.OldValue as INotifyCollectionChanged).CollectionChanged -= treeViewEx.OnSelectedItemsCollectionChanged;
+                        }
                         treeViewEx.EndExtend();
                         tv.SetValue(OwnerProperty, DependencyProperty.UnsetValue);
                     }
