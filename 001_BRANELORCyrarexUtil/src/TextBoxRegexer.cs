@@ -112,7 +112,7 @@ namespace BRANELOR.Cyrarex.Util
 					}
 
 					// An invalid pattern is swallowed and the previous Regex stays in effect; on
-					// the first assignment m_regex stays null.
+					// the first assignment m_regex stays null and input is not filtered.
 					try { 
 						txbRegexer.m_regex = new Regex(e.NewValue as string, RegexOptions.Compiled); 
 					}
@@ -148,10 +148,10 @@ namespace BRANELOR.Cyrarex.Util
 		}
 		private void ReceiveTextCompositionEvent(object sender, TextCompositionEventArgs e)
 		{ 
-			// Builds the text as it would read after the input: the prefix up to the caret, the
+			// Builds the text as it would read after the input: the prefix up to the selection, the
 			// typed text, then the rest; with a selection, the selected span is replaced. For
 			// "12|34" with "5" typed, the candidate is "12534".
-			string text = m_txbTextBox.Text.Substring(0, m_txbTextBox.CaretIndex)
+			string text = m_txbTextBox.Text.Substring(0, m_txbTextBox.SelectionStart)
 				+ e.Text;
 
 			if (m_txbTextBox.SelectionLength > 0)
@@ -165,7 +165,7 @@ namespace BRANELOR.Cyrarex.Util
 
 			// Setting Handled stops the input from reaching the TextBox, so nonmatching text is
 			// never inserted.
-			e.Handled = !m_regex.IsMatch(text);
+			e.Handled = m_regex != null && !m_regex.IsMatch(text);
 		} 
 		/// <summary>
 		/// Deletions do not raise PreviewTextInput, so Backspace and Delete are checked here
@@ -194,7 +194,7 @@ namespace BRANELOR.Cyrarex.Util
 					return;
 				}
 
-				e.Handled = !m_regex.IsMatch(text);
+				e.Handled = m_regex != null && !m_regex.IsMatch(text);
 			}
 		}
 
