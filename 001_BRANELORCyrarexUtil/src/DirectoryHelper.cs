@@ -60,9 +60,10 @@ namespace BRANELOR.Cyrarex.Util
             if (!IsDirectory || !Other.IsDirectory)
                 throw new ArgumentException();
             
-            // This is a plain prefix test, so "C:\ab" counts as nested in "C:\a". A folder also
-            // counts as nested in itself.
-            return FullPath.StartsWith(Other.FullPath, StringComparison.OrdinalIgnoreCase);
+            // Other's path must be followed by a separator and more, so neither "C:\ab" nor
+            // "C:\a" itself counts as nested in "C:\a".
+            string other = Other.FullPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return FullPath.StartsWith(other, StringComparison.OrdinalIgnoreCase) && FullPath.Length > other.Length;
         }
         public bool IsParent(DirectoryHelper Other)
         {

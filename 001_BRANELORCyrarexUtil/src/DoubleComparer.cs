@@ -65,12 +65,13 @@ namespace BRANELOR.Cyrarex.Util
         }
 
         /// <summary>
-        /// Two values that are equal within tolerance can still hash differently, so hashed
-        /// collections may treat them as distinct keys.
+        /// Equality within a tolerance is not transitive, so no finer hash can give every pair of
+        /// equal values the same code; all values share one, and hashed collections fall back to
+        /// Equals.
         /// </summary>
         public int GetHashCode(double obj)
         {
-            return obj.GetHashCode();
+            return 0;
         }
         #endregion
     }

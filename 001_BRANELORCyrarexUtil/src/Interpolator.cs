@@ -643,17 +643,16 @@ namespace BRANELOR.Cyrarex.Util
              * dx2 = [Cx + D]'[x]
             */
             double[] hold_prime = new double[count];
-            // The end tangents are one-sided differences of y; they do not divide by the x
-            // spacing.
-            hold_prime[0] = data[1].Item2 - data[0].Item2;
-            hold_prime[count - 1] = data[count-1].Item2 - data[count-2].Item2;
+            // The tangents are slopes, dy/dx; the end tangents are one-sided differences.
+            hold_prime[0] = (data[1].Item2 - data[0].Item2) / (data[1].Item1 - data[0].Item1);
+            hold_prime[count - 1] = (data[count-1].Item2 - data[count-2].Item2) / (data[count-1].Item1 - data[count-2].Item1);
 
             for (int i = 1; i < count-1; ++i)
             {
-                // An interior tangent is the average of its two neighbouring y differences,
-                // (y[i+1] - y[i-1]) / 2, with no scaling by x spacing; for example, y = 0, 2, 6
-                // gives 3 at the middle point.
-                hold_prime[i] = ((data[i].Item2 - data[i - 1].Item2) + (data[i + 1].Item2 - data[i].Item2)) / 2;
+                // An interior tangent is the slope between its two neighbours,
+                // (y[i+1] - y[i-1]) / (x[i+1] - x[i-1]); for example, x = 0, 1, 2 and y = 0, 2, 6
+                // give 3 at the middle point.
+                hold_prime[i] = (data[i + 1].Item2 - data[i - 1].Item2) / (data[i + 1].Item1 - data[i - 1].Item1);
             }
 
             /* Continue with key point assignment */
@@ -681,8 +680,8 @@ namespace BRANELOR.Cyrarex.Util
                     double h3 = -2 * Math.Pow(t, 3) + 3 * Math.Pow(t, 2);
                     double h4 = Math.Pow(t, 3) - Math.Pow(t, 2);
 
-                    // The tangents are used as given, without multiplying by the interval width.
-                    return (yOne * h1 + yOne_prime * h2 + yTwo * h3 + yTwo_prime * h4);
+                    // The slopes are multiplied by the interval width, since t runs over it.
+                    return (yOne * h1 + (xTwo - xOne) * yOne_prime * h2 + yTwo * h3 + (xTwo - xOne) * yTwo_prime * h4);
                 }
 
                 // The right end of this segment, with its tangent, becomes the left end of the

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using BRANELOR.Cyrarex.Util;
 using Xunit;
 
@@ -19,12 +20,20 @@ namespace BRANELOR.Cyrarex.Tests.Util
         }
 
         [Fact]
+        public void CubicFollowsAStraightLineWhateverTheSpacing()
+        {
+            // Unequally spaced points on y = x; unscaled tangents gave -0.0625 here.
+            Assert.Equal(0.5, Interpolator.Interpolate(new double[] { 0, 1, 11 }, new double[] { 0, 1, 11 }, 0.5, linear: false), 9);
+        }
+
+        [Fact]
         public void DoublesCompareWithinAStrictTolerance()
         {
             Assert.True(DoubleComparer.AlmostEquals(1.0, 1.0 + 1e-10));
             Assert.False(DoubleComparer.AlmostEquals(1.0, 1.1));
             Assert.False(DoubleComparer.AlmostEquals(double.NaN, double.NaN));
             Assert.True(new DoubleEqualityComparer(0.5).Equals(1.0, 1.4));
+            Assert.Single(new[] { 1.0, 1.0 + 1e-10 }.Distinct(new DoubleEqualityComparer()));
         }
 
         [Fact]

@@ -47,5 +47,16 @@ namespace BRANELOR.Cyrarex.Tests.Util
             Assert.False(DirectoryRecursor.Process(root, (f, e, r) => DirectoryRecursorDirective.StopFail, null, null, null, true));
             Assert.False(DirectoryRecursor.Process(root, null, null, null, null, true));
         }
+
+        [Fact]
+        public void NestingGoesByWholeFolderNames()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var a = new DirectoryHelper(Path.Combine(root, "a"));
+            var ab = new DirectoryHelper(Path.Combine(root, "ab"));
+            Assert.True(new DirectoryHelper(Path.Combine(root, "a", "b")).IsSubdirectory(a));
+            Assert.False(ab.IsSubdirectory(a));
+            Assert.False(a.IsSubdirectory(a));
+        }
     }
 }
