@@ -70,9 +70,10 @@ namespace BRANELOR.Cyrarex.Util
             if (!IsDirectory || !Other.IsDirectory)
                 throw new ArgumentException();
 
-            // This is the reverse of IsSubdirectory, with the same prefix rule, so a folder is
-            // also its own parent.
-            return Other.FullPath.StartsWith(this.FullPath, StringComparison.OrdinalIgnoreCase);
+            // Whole folder names are compared, so "C:\a" is no parent of "C:\ab". Unlike
+            // IsSubdirectory, a folder is its own parent, so the importer refuses one folder as both.
+            string self = this.FullPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return (Other.FullPath + Path.DirectorySeparatorChar).StartsWith(self, StringComparison.OrdinalIgnoreCase);
         }
 
         public static string[] GetFiles(string path, string searchPattern = null, SearchOption searchOption = SearchOption.TopDirectoryOnly)

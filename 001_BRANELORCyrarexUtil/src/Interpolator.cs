@@ -282,21 +282,24 @@ namespace BRANELOR.Cyrarex.Util
             int rows = ((data == null) ? 0 : data.GetLength(0));
             int cols = ((data == null) ? 0 : data.GetLength(1));
 
-            // Only columns 0 and 1 are read; extra columns are ignored, and a 2-by-n layout is
-            // read as rows, not columns.
+            // Only columns 0 and 1 are read and extra columns are ignored, except that a 2-by-n
+            // layout (n > 2) holds its pairs in columns.
             if ((rows < 1) || (cols < 2))
             {
                 return defaultReturn;
             }
 
+            bool byColumns = (rows == 2) && (cols > 2);
             List<Tuple<Double, Double>> dataList = new List<Tuple<double, double>>();
-            for (int i = 0; i < rows; ++i)
+            for (int i = 0; i < (byColumns ? cols : rows); ++i)
             {
+                double xi = byColumns ? data[0, i] : data[i, 0];
+                double yi = byColumns ? data[1, i] : data[i, 1];
                 // Rows with a non-finite value are dropped, so the rows left over can number fewer
                 // than the rows given.
-                if (!IsInfinityOrNaN(data[i, 0]) && !IsInfinityOrNaN(data[i, 1]))
+                if (!IsInfinityOrNaN(xi) && !IsInfinityOrNaN(yi))
                 {
-                    dataList.Add(new Tuple<double, double>(data[i, 0], data[i, 1]));
+                    dataList.Add(new Tuple<double, double>(xi, yi));
                 }
             }
 
@@ -501,12 +504,16 @@ namespace BRANELOR.Cyrarex.Util
                 return defaultReturn;
             }
 
+            // A 2-by-n layout (n > 2) holds its pairs in columns.
+            bool byColumns = (rows == 2) && (cols > 2);
             List<Tuple<Double, Double>> dataList = new List<Tuple<double, double>>();
-            for (int i = 0; i < rows; ++i)
+            for (int i = 0; i < (byColumns ? cols : rows); ++i)
             {
-                if (!IsInfinityOrNaN(data[i, 0]) && !IsInfinityOrNaN(data[i, 1]))
+                double xi = byColumns ? data[0, i] : data[i, 0];
+                double yi = byColumns ? data[1, i] : data[i, 1];
+                if (!IsInfinityOrNaN(xi) && !IsInfinityOrNaN(yi))
                 {
-                    dataList.Add(new Tuple<double, double>(data[i, 0], data[i, 1]));
+                    dataList.Add(new Tuple<double, double>(xi, yi));
                 }
             }
 

@@ -354,14 +354,15 @@ namespace BRANELOR.Cyrarex.Util
 
                 for (int ci = 0; ci < lc.Length; ci++)
                 {
-                    // Quote characters toggle the in-quote state but stay in the word; an unclosed
-                    // quote turns off splitting for the rest of the line.
-                    if (lc[ci] == '"' && respectDoubleQuotes)
+                    // Quote characters toggle the in-quote state but stay in the word; inside one
+                    // kind of quote the other kind is plain text. An unclosed quote turns off
+                    // splitting for the rest of the line.
+                    if (lc[ci] == '"' && respectDoubleQuotes && !inSingleQuotes)
                     {
                         inDoubleQuotes = !inDoubleQuotes;
                         word.Append(lc[ci]);
                     }
-                    else if (lc[ci] == '\'' && respectSingleQuotes)
+                    else if (lc[ci] == '\'' && respectSingleQuotes && !inDoubleQuotes)
                     {
                         inSingleQuotes = !inSingleQuotes;
                         word.Append(lc[ci]);

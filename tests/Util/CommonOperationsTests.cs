@@ -1,3 +1,4 @@
+using System.IO;
 using BRANELOR.Cyrarex.Util.IO;
 using Xunit;
 
@@ -35,6 +36,17 @@ namespace BRANELOR.Cyrarex.Tests.Util
             Assert.True(CommonOperations.IsQuotedLine("  \"a b\" "));
             Assert.Equal("a b", CommonOperations.StripQuotes("\" a b \""));
             Assert.Equal("model.key", CommonOperations.EnsureExtension("model", ".key"));
+        }
+
+        [Fact]
+        public void PathsAreNormalizedAndMadeRelativeByWholeComponents()
+        {
+            // ".." drops the last component, not an earlier one of the same name.
+            Assert.Equal(Path.Combine("a", "b"), CommonOperations.NormalizePath("a/b/a/.."));
+
+            // "abc" is a sibling of "ab", not inside it.
+            string temp = Path.GetTempPath();
+            Assert.Equal(Path.Combine("..", "abc", "d"), CommonOperations.GetRelativePath(Path.Combine(temp, "abc", "d"), Path.Combine(temp, "ab"), true));
         }
     }
 }

@@ -14,6 +14,8 @@ namespace BRANELOR.Cyrarex.Tests.Util
             var values = new double[] { 0, 100, 300 };
             Assert.Equal(50, Interpolator.Interpolate(data, values, 5));
             Assert.Equal(200, Interpolator.Interpolate(data, values, 15));
+            // A 2-by-n matrix holds its pairs in columns.
+            Assert.Equal(200, Interpolator.Interpolate(new double[,] { { 0, 10, 20 }, { 0, 100, 300 } }, 15));
             Assert.Equal(-7, Interpolator.Interpolate(new double[0], new double[0], 1, defaultReturn: -7));
             Assert.Throws<InvalidOperationException>(() => Interpolator.Interpolate(double.NaN, 0, 1, 0, 1));
             Assert.Throws<InvalidOperationException>(() => Interpolator.Interpolate(new double[] { 0, 10, 5 }, values, 15));
@@ -24,6 +26,7 @@ namespace BRANELOR.Cyrarex.Tests.Util
         {
             // Unequally spaced points on y = x; unscaled tangents gave -0.0625 here.
             Assert.Equal(0.5, Interpolator.Interpolate(new double[] { 0, 1, 11 }, new double[] { 0, 1, 11 }, 0.5, linear: false), 9);
+            Assert.Equal(0.5, Interpolator.Interpolate(new double[,] { { 0, 1, 11 }, { 0, 1, 11 } }, 0.5, linear: false), 9);
         }
 
         [Fact]

@@ -57,6 +57,7 @@ namespace BRANELOR.Cyrarex.Tests.Util
             Assert.True(new DirectoryHelper(Path.Combine(root, "a", "b")).IsSubdirectory(a));
             Assert.False(ab.IsSubdirectory(a));
             Assert.False(a.IsSubdirectory(a));
+            Assert.False(a.IsParent(ab));
         }
     }
 }

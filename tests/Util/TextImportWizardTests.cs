@@ -19,6 +19,10 @@ namespace BRANELOR.Cyrarex.Tests.Util
 
             vm.StripQuotes = true;
             Assert.Equal(new[] { "a", "b,c", "d", "" }, Parse(vm, 4, "a, \"b,c\" ,d")[0]);
+
+            // An apostrophe inside double quotes does not open a single-quoted run.
+            vm.RespectSingleQuotes = true;
+            Assert.Equal(new[] { "it's", "b", "", "" }, Parse(vm, 4, "\"it's\",b")[0]);
         }
 
         [Fact]

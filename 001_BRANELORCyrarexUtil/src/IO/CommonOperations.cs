@@ -184,7 +184,7 @@ namespace BRANELOR.Cyrarex.Util.IO
                     // becomes "..\b" and does not lose the leading parent step.
                     if (pathComponents.Count > 0 && pathComponents.Last() != "..")
                     {
-                        pathComponents.Remove(pathComponents.Last());
+                        pathComponents.RemoveAt(pathComponents.Count - 1);
                     }
                     else
                     {
@@ -273,9 +273,9 @@ namespace BRANELOR.Cyrarex.Util.IO
                 return ".";
             }
 
-            // This is a plain prefix test on the text: root "C:\ab" also matches path "C:\abc\d",
-            // which gives "c\d".
-            if (path.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+            // Root must be followed by a separator in path, so root "C:\ab" does not hold
+            // "C:\abc\d".
+            if (path.StartsWith(root, StringComparison.OrdinalIgnoreCase) && (path[root.Length] == Path.DirectorySeparatorChar || path[root.Length] == Path.AltDirectorySeparatorChar))
             {
                 return path.Substring(root.Length).TrimStart(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
             }
