@@ -10,17 +10,19 @@ namespace BRANELOR.Cyrarex.Util
         /// </summary>
         public static bool PickDirectory(ref string DirectoryName)
         {
-            FolderBrowserDialog fdlg = new FolderBrowserDialog();  // file dialog object
-            fdlg.SelectedPath = DirectoryName;
-
-            if (fdlg.ShowDialog() == DialogResult.OK)
+            using (FolderBrowserDialog fdlg = new FolderBrowserDialog())  // file dialog object
             {
-                DirectoryName = fdlg.SelectedPath;      // return the selected fully qualified file name
-                return true;
-            }
+                fdlg.SelectedPath = DirectoryName;
 
-            //else user decided to cancel
-            return false;
+                if (fdlg.ShowDialog() == DialogResult.OK)
+                {
+                    DirectoryName = fdlg.SelectedPath;      // return the selected fully qualified file name
+                    return true;
+                }
+
+                //else user decided to cancel
+                return false;
+            }
         }
     }
 }

@@ -37,7 +37,7 @@ namespace BRANELOR.Cyrarex.Util
                 // becomes the message.
                 if (UIntPtr.Zero == moduleHandle)
                 {
-                    message = new Win32Exception(GetLastError()).Message;
+                    message = new Win32Exception(Marshal.GetLastWin32Error()).Message;
                     return false;
                 }
                 // Only the first missing function is reported, and the ones after it are not
@@ -46,7 +46,7 @@ namespace BRANELOR.Cyrarex.Util
                 {
                     if (UIntPtr.Zero == GetProcAddress(moduleHandle, fnName))
                     {
-                        message = new Win32Exception(GetLastError()).Message;
+                        message = new Win32Exception(Marshal.GetLastWin32Error()).Message;
                         return false;
                     }
                 }

@@ -325,6 +325,9 @@ namespace BRANELOR.Cyrarex.Util
                 // On failure every field is set to "?", so the fallback entry has the same keys as
                 // a normal one.
                 gfxProps["Name"] = gfxProps["AdapterRAM"] = gfxProps["CurrentBitsPerPixel"] = gfxProps["AcceleratorCapabilities"] = gfxProps["CurrentHorizontalResolution"] = gfxProps["CurrentVerticalResolution"] = gfxProps["CurrentRefreshRate"] = "?";
+                // Adapters read before the failure are dropped, so the placeholder never sits
+                // among real entries.
+                result.Clear();
                 result["CPU0"] = gfxProps;
             }
 

@@ -27,12 +27,10 @@ namespace BRANELOR.Cyrarex.Util
 
             try
             {
-                // Starting the URI lets the shell choose the default handler; a null process
-                // counts as failure and falls through to return false.
-                if (Process.Start(uri.AbsoluteUri) != null)
-                {
-                    return true;
-                }
+                // Starting the URI lets the shell choose the default handler. No process comes back
+                // when a running browser takes the page, so only an exception counts as failure.
+                Process.Start(uri.AbsoluteUri);
+                return true;
             }
             catch (Win32Exception ex)
             {
