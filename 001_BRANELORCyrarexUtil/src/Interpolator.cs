@@ -282,21 +282,24 @@ namespace BRANELOR.Cyrarex.Util
             int rows = ((data == null) ? 0 : data.GetLength(0));
             int cols = ((data == null) ? 0 : data.GetLength(1));
 
-            // Only columns 0 and 1 are read; extra columns are ignored, and a 2-by-n layout is
-            // read as rows, not columns.
+            // Only columns 0 and 1 are read and extra columns are ignored, except that a 2-by-n
+            // layout (n > 2) holds its pairs in columns.
             if ((rows < 1) || (cols < 2))
             {
                 return defaultReturn;
             }
 
+            bool byColumns = (rows == 2) && (cols > 2);
             List<Tuple<Double, Double>> dataList = new List<Tuple<double, double>>();
-            for (int i = 0; i < rows; ++i)
+            for (int i = 0; i < (byColumns ? cols : rows); ++i)
             {
+                double xi = byColumns ? data[0, i] : data[i, 0];
+                double yi = byColumns ? data[1, i] : data[i, 1];
                 // Rows with a non-finite value are dropped, so the rows left over can number fewer
                 // than the rows given.
-                if (!IsInfinityOrNaN(data[i, 0]) && !IsInfinityOrNaN(data[i, 1]))
+                if (!IsInfinityOrNaN(xi) && !IsInfinityOrNaN(yi))
                 {
-                    dataList.Add(new Tuple<double, double>(data[i, 0], data[i, 1]));
+                    dataList.Add(new Tuple<double, double>(xi, yi));
                 }
             }
 
@@ -501,12 +504,16 @@ namespace BRANELOR.Cyrarex.Util
                 return defaultReturn;
             }
 
+            // A 2-by-n layout (n > 2) holds its pairs in columns.
+            bool byColumns = (rows == 2) && (cols > 2);
             List<Tuple<Double, Double>> dataList = new List<Tuple<double, double>>();
-            for (int i = 0; i < rows; ++i)
+            for (int i = 0; i < (byColumns ? cols : rows); ++i)
             {
-                if (!IsInfinityOrNaN(data[i, 0]) && !IsInfinityOrNaN(data[i, 1]))
+                double xi = byColumns ? data[0, i] : data[i, 0];
+                double yi = byColumns ? data[1, i] : data[i, 1];
+                if (!IsInfinityOrNaN(xi) && !IsInfinityOrNaN(yi))
                 {
-                    dataList.Add(new Tuple<double, double>(data[i, 0], data[i, 1]));
+                    dataList.Add(new Tuple<double, double>(xi, yi));
                 }
             }
 
@@ -643,17 +650,16 @@ namespace BRANELOR.Cyrarex.Util
              * dx2 = [Cx + D]'[x]
             */
             double[] hold_prime = new double[count];
-            // The end tangents are one-sided differences of y; they do not divide by the x
-            // spacing.
-            hold_prime[0] = data[1].Item2 - data[0].Item2;
-            hold_prime[count - 1] = data[count-1].Item2 - data[count-2].Item2;
+            // The tangents are slopes, dy/dx; the end tangents are one-sided differences.
+            hold_prime[0] = (data[1].Item2 - data[0].Item2) / (data[1].Item1 - data[0].Item1);
+            hold_prime[count - 1] = (data[count-1].Item2 - data[count-2].Item2) / (data[count-1].Item1 - data[count-2].Item1);
 
             for (int i = 1; i < count-1; ++i)
             {
-                // An interior tangent is the average of its two neighbouring y differences,
-                // (y[i+1] - y[i-1]) / 2, with no scaling by x spacing; for example, y = 0, 2, 6
-                // gives 3 at the middle point.
-                hold_prime[i] = ((data[i].Item2 - data[i - 1].Item2) + (data[i + 1].Item2 - data[i].Item2)) / 2;
+                // An interior tangent is the slope between its two neighbours,
+                // (y[i+1] - y[i-1]) / (x[i+1] - x[i-1]); for example, x = 0, 1, 2 and y = 0, 2, 6
+                // give 3 at the middle point.
+                hold_prime[i] = (data[i + 1].Item2 - data[i - 1].Item2) / (data[i + 1].Item1 - data[i - 1].Item1);
             }
 
             /* Continue with key point assignment */
@@ -681,8 +687,8 @@ namespace BRANELOR.Cyrarex.Util
                     double h3 = -2 * Math.Pow(t, 3) + 3 * Math.Pow(t, 2);
                     double h4 = Math.Pow(t, 3) - Math.Pow(t, 2);
 
-                    // The tangents are used as given, without multiplying by the interval width.
-                    return (yOne * h1 + yOne_prime * h2 + yTwo * h3 + yTwo_prime * h4);
+                    // The slopes are multiplied by the interval width, since t runs over it.
+                    return (yOne * h1 + (xTwo - xOne) * yOne_prime * h2 + yTwo * h3 + (xTwo - xOne) * yTwo_prime * h4);
                 }
 
                 // The right end of this segment, with its tangent, becomes the left end of the
