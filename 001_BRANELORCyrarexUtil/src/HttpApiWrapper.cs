@@ -289,7 +289,7 @@ namespace BRANELOR.Cyrarex.Util
                 // added here.
                 if (sb.Length > 1) sb.Append('|');
 
-                sb.Append(Regex.Escape(searchPattern).Replace(@"\*", @"[^/]+").Replace(@"\?", "."));
+                sb.Append(Regex.Escape(searchPattern).Replace(@"\*", @".*").Replace(@"\?", "."));
                 sb.Append('$');
 
                 // Matching ignores case, so a search for "HTTP" finds lowercase "http" prefixes.

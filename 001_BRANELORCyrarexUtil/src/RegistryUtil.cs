@@ -319,6 +319,7 @@ namespace BRANELOR.Cyrarex.Util
                         // For value types other than String, DWord and QWord, data stays zero and
                         // dataSize stays 0.
                         result = RegSetValueEx(hKey, valueName, IntPtr.Zero, valueType, data, dataSize);
+                        Marshal.FreeHGlobal(data);
                         if (0 == result)
                             return true;
                         else

@@ -483,24 +483,30 @@ namespace BRANELOR.Cyrarex.Util
                 {
                     // The method runs before the dictionary is checked, so a request arriving
                     // during the run is stored as waiting rather than started.
-                    _method.Invoke();
-
-                    // Taking the lock on the dispatcher thread is brief; holders only read or
-                    // write the dictionary.
-                    lock (delayRunningTask)
+                    try
                     {
-                        if (delayRunningTask.ContainsKey(taskID))
+                        _method.Invoke();
+                    }
+                    finally
+                    {
+                        // Taking the lock on the dispatcher thread is brief; holders only read or
+                        // write the dictionary. It runs even when the method throws, so the key is
+                        // never left behind.
+                        lock (delayRunningTask)
                         {
-                            // A waiting request is scheduled and its slot cleared, but the key
-                            // stays. That keeps new requests merging until the chained run
-                            // finishes.
-                            if (delayRunningTask[taskID] != null)
+                            if (delayRunningTask.ContainsKey(taskID))
                             {
-                                ThreadingUtil.DelayRunTask(task, taskID, _dispatcher, _priority, delayRunningTask[taskID]);
-                                delayRunningTask[taskID] = null;
+                                // A waiting request is scheduled and its slot cleared, but the key
+                                // stays. That keeps new requests merging until the chained run
+                                // finishes.
+                                if (delayRunningTask[taskID] != null)
+                                {
+                                    ThreadingUtil.DelayRunTask(task, taskID, _dispatcher, _priority, delayRunningTask[taskID]);
+                                    delayRunningTask[taskID] = null;
+                                }
+                                else
+                                    delayRunningTask.Remove(taskID);
                             }
-                            else
-                                delayRunningTask.Remove(taskID);
                         }
                     }
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Windows.Threading;
 using BRANELOR.Cyrarex.Util;
 using Xunit;
 
@@ -51,6 +52,18 @@ namespace BRANELOR.Cyrarex.Tests.Util
         }
 
         [Fact]
+        public void KeyedDelayRunRunsAgainAfterAThrowingRun()
+        {
+            var id = Guid.NewGuid();
+            ThreadingUtil.DelayRun(id, Dispatcher.CurrentDispatcher, () => { throw new InvalidOperationException(); });
+            Assert.ThrowsAny<Exception>(() => Drain());
+            bool ran = false;
+            ThreadingUtil.DelayRun(id, Dispatcher.CurrentDispatcher, () => ran = true);
+            Drain();
+            Assert.True(ran);
+        }
+
+        [Fact]
         public void DebugReportingWritesItsLogOnlyWhenEnabled()
         {
             if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
@@ -70,6 +83,13 @@ namespace BRANELOR.Cyrarex.Tests.Util
             string text = File.ReadAllText(log);
             Assert.Contains("value 42", text);
             Assert.DoesNotContain("hidden", text);
+        }
+
+        static void Drain()
+        {
+            DispatcherFrame frame = new DispatcherFrame();
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => frame.Continue = false));
+            Dispatcher.PushFrame(frame);
         }
     }
 }
