@@ -240,8 +240,8 @@ namespace BRANELOR.Cyrarex.Util
 			} else {
 				TClient client = default(TClient);
 				try {
-					// A null client ends the loop without an exception, so no retry is queued and
-					// the fault count is not raised.
+					// A null client ends the loop without an exception, so no retry is queued; the
+					// run then ends as a failed one below.
 					client = CreateClient ();
 					while ((client != null) && (task != null)) {
 						// --> This is the time-consuming step
@@ -264,6 +264,10 @@ namespace BRANELOR.Cyrarex.Util
 					// Finally tell the asynchronous loop that this communicator has stopped
 					using (_lock.WaitToWrite ()) {
 						_isCommunicating = false;
+						if (client == null) {
+							_finishedEvent.Set ();
+							RaiseEvent (_error);
+						}
 					}
 				} catch (Exception ex) {
 					// The failed task is still queued. A retry is queued only while tasks remain;

@@ -299,9 +299,9 @@ namespace BRANELOR.Cyrarex.Util
                         switch (valueType)
                         {
                             case RegistryValueKind.String:
-                                // The Length + 1 bytes are one byte per character plus the
-                                // terminating null. For example, "abc" is stored as 4 bytes.
-                                dataSize = ((string)value).Length + 1; //Needed space in bytes
+                                // The ANSI bytes of the string plus the terminating null. For
+                                // example, "abc" is stored as 4 bytes.
+                                dataSize = Encoding.Default.GetByteCount((string)value) + 1; //Needed space in bytes
                                 data = Marshal.StringToHGlobalAnsi((string)value);
                                 break;
                             case RegistryValueKind.DWord:

@@ -107,7 +107,10 @@ namespace BRANELOR.Cyrarex.Util
         {
             try
             {
-                m_timerCallback(m_state);
+                // A tick already queued when Dispose ran finds no callback and does nothing.
+                Action<object> callback = m_timerCallback;
+                if (callback != null)
+                    callback(m_state);
             }
             catch (Exception ex)
             {

@@ -23,7 +23,7 @@ namespace BRANELOR.Cyrarex.Util
 		{
 			this.debugReporter = debugReporter;
 			this.tasks = new Queue<Tuple<Action, string>>();
-			this.allTasksFinished = new EventWaitHandle(false, EventResetMode.AutoReset);
+			this.allTasksFinished = new EventWaitHandle(true, EventResetMode.ManualReset);
 			this.resourceLock = new ReaderWriterResourceLock(); 
 			this.isBusy = false;
 			this.Report("TaskExecutionQueue::ctor", new object[] { });
@@ -94,13 +94,15 @@ namespace BRANELOR.Cyrarex.Util
 					return;
 				}
 				isBusy = true;
+				allTasksFinished.Reset();
 				ThreadPool.QueueUserWorkItem(WakeUp);
 			}  
 		}
 
 		/// <summary>
-		/// The handle is auto-reset, so one Set releases a single waiter; a timeout of -1 waits
-		/// forever and a timeout returns false.
+		/// The handle stays set while no worker runs and is reset when one starts, so a wait
+		/// returns at once when nothing is queued; a timeout of -1 waits forever and a timeout
+		/// returns false.
 		/// </summary>
 		public bool WaitForAllTasksToFinish(int timeout = -1)
 		{ 
