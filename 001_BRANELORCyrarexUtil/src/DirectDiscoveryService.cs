@@ -317,11 +317,15 @@ namespace BRANELOR.Cyrarex.Util
         {
             if(serviceHost != null)
             {
-                // Close is called only while the host is Opening or Opened. A host in any other
-                // state just has its handlers detached.
+                // Close is called only while the host is Opening or Opened; a Faulted host is
+                // aborted. A host in any other state just has its handlers detached.
                 if(serviceHost.State == CommunicationState.Opened || serviceHost.State == CommunicationState.Opening)
                 {
                     serviceHost.Close();
+                }
+                else if(serviceHost.State == CommunicationState.Faulted)
+                {
+                    serviceHost.Abort();
                 }
                 serviceHost.Opened -= OnServiceHostOpened;
                 serviceHost.Faulted -= OnServiceHostFaulted;

@@ -160,7 +160,8 @@ namespace BRANELOR.Cyrarex.Util
                 else if ((result != WIN32_ErrorCodes.ERROR_SUCCESS) && (errorReporter != null)) errorReporter.DebugReport(ResourceStrings.CyrarexUtil_HttpApiWrapper_msgsUnsuccessfulSet, result);                
 
                 // This free is skipped if anything above throws, because it is not in the finally
-                // block.
+                // block. The strings that StructureToPtr copied are destroyed first.
+                Marshal.DestroyStructure(inputPtr, typeof(HTTP_SERVICE_CONFIG_URLACL_SET));
                 Marshal.FreeCoTaskMem(inputPtr);
             }
             finally
@@ -241,7 +242,8 @@ namespace BRANELOR.Cyrarex.Util
                 // failure either way.
                 if ((WIN32_ErrorCodes.ERROR_SUCCESS != result) && (errorReporter != null)) errorReporter.DebugReport(ResourceStrings.CyrarexUtil_HttpApiWrapper_msgsUnsuccessfulURLRemoval, result);
                 // If an exception is thrown between the allocation and this line, the block is not
-                // freed.
+                // freed. The strings that StructureToPtr copied are destroyed first.
+                Marshal.DestroyStructure(inputPtr, typeof(HTTP_SERVICE_CONFIG_URLACL_SET));
                 Marshal.FreeCoTaskMem(inputPtr);
             }
             catch (Exception ex)
@@ -525,7 +527,8 @@ namespace BRANELOR.Cyrarex.Util
                 if ((WIN32_ErrorCodes.ERROR_SUCCESS != hr) && (errorReporter != null)) errorReporter.DebugReport(ResourceStrings.CyrarexUtil_HttpApiWrapper_msgsUnsuccessfulURLAccess, hr);
 
                 // As elsewhere, these frees are skipped if an exception is thrown earlier in the
-                // try.
+                // try. The URL string that StructureToPtr copied is destroyed first.
+                Marshal.DestroyStructure(inputPtr, typeof(HTTP_SERVICE_CONFIG_URLACL_QUERY));
                 Marshal.FreeCoTaskMem(inputPtr);
                 Marshal.FreeCoTaskMem(returnPtr);
             }

@@ -209,9 +209,9 @@ namespace BRANELOR.Cyrarex.Util
 
         /// <summary>
         /// Returns an unmanaged buffer allocated with AllocHGlobal, and the caller must free it.
-        /// Returns IntPtr.Zero when the key or value cannot be read. dataType is set by the query
-        /// even when the later read fails. This method has no catch, so exceptions reach the
-        /// caller's handler.
+        /// Returns IntPtr.Zero when the key or value cannot be read. dataType is Unknown when the
+        /// read of the data fails. This method has no catch, so exceptions reach the caller's
+        /// handler.
         /// </summary>
         private static IntPtr GetRegValue(bool is64Bit, RegistryRootKeys root, string keyPath, string valueName, ref RegistryValueKind dataType)
         {
@@ -230,12 +230,16 @@ namespace BRANELOR.Cyrarex.Util
                     result = RegQueryValueEx(hKey, valueName, 0, ref dataType, IntPtr.Zero, ref dataSize);
                     if (0 == result)
                     {
-                        // Second pass: allocate exactly the reported size and read the data into
-                        // it.
-                        data = Marshal.AllocHGlobal(dataSize);
+                        // Second pass: allocate the reported size plus a null, so a string stored
+                        // without its terminator still ends, and read the data into it.
+                        data = Marshal.AllocHGlobal(dataSize + 1);
+                        Marshal.WriteByte(data, dataSize, 0);
                         result = RegQueryValueEx(hKey, valueName, 0, ref dataType, data, ref dataSize);
                         if (0 != result)
+                        {
+                            dataType = RegistryValueKind.Unknown;
                             DebugReport("Error querying value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemColorForWinError(result));
+                        }
                     }
                     else
                         DebugReport("Error querying value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemColorForWinError(result));

@@ -404,9 +404,10 @@ namespace BRANELOR.Cyrarex.Util
             var bindingIndex = 0;
             while(bindingIndex < 3)
             {
+                AnnouncementServiceClient rs = null;
                 try
                 {
-                    var rs = new AnnouncementServiceClient(version, service, bindingIndex);
+                    rs = new AnnouncementServiceClient(version, service, bindingIndex);
                     if (null == scope)
                     {
                         rs.Announce(address);
@@ -415,7 +416,7 @@ namespace BRANELOR.Cyrarex.Util
                     {
                         rs.Announce2(address, scope);
                     }
-                    // If Announce throws, Close is not reached for this client.
+                    // If Announce throws, Close is not reached; the finally aborts the client.
                     rs.Close();
                 }
                 catch(ServerTooBusyException)
@@ -434,6 +435,7 @@ namespace BRANELOR.Cyrarex.Util
                 }
                 finally
                 {
+                    if (null != rs) rs.Abort();
                     ++bindingIndex;
                 }
             }
@@ -451,9 +453,10 @@ namespace BRANELOR.Cyrarex.Util
             var bindingIndex = 0;
             while (bindingIndex < 3)
             {
+                AnnouncementServiceClient rs = null;
                 try
                 {
-                    var rs = new AnnouncementServiceClient(version, service, bindingIndex);
+                    rs = new AnnouncementServiceClient(version, service, bindingIndex);
                     if (null == scope)
                     {
                         rs.Withdraw(address);
@@ -479,6 +482,7 @@ namespace BRANELOR.Cyrarex.Util
                 }
                 finally
                 {
+                    if (null != rs) rs.Abort();
                     ++bindingIndex;
                 }
             }
@@ -819,6 +823,7 @@ namespace BRANELOR.Cyrarex.Util
 
         public void DebugReport(string message, params object[] values)
         {
+            if (null != _customReporter) _customReporter.DebugReport(message, values);
             DebugReporting.AppendToReport(_logAccessMutex, _reportLogFile, message, values);
         }
     }
