@@ -92,7 +92,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter {
 					try {
                         System.Diagnostics.Process prc = new System.Diagnostics.Process();
                         prc.StartInfo.FileName = _guiPath;
-                        prc.StartInfo.Arguments = PrjFileName;                      
+                        prc.StartInfo.Arguments = "\"" + PrjFileName + "\"";                      
                         prc.Start();
 			
 					}

@@ -349,7 +349,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                 if (genStart < genEnd && increment < 1)
                     continue;
 
-                if (genStart > genEnd && increment > 1)
+                if (genStart > genEnd && increment > -1)
                     continue;
 
                 // OK - now use the start and end nodes to interpolate it
@@ -1155,7 +1155,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         /// </summary>
         private void SetWaveGeneralOption(ref string option, string newValue, string description)
         {
-            if (option != null && !option.Equals(description, StringComparison.OrdinalIgnoreCase))
+            if (option != null && !option.Equals(newValue, StringComparison.OrdinalIgnoreCase))
                 LogManager.Add("Redefining " + description + " under *WAVE-GENERAL, conflicting requests encountered.");
 
             option = newValue;
@@ -1446,7 +1446,8 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             List<string> databaseKwLines = new List<string>();
             List<string> databaseContentLines = new List<string>();
 
-            databaseKwLines.Add(String.Format(@" TIME={0}", newTimeOption));
+            if (newTimeOption != null)
+                databaseKwLines.Add(String.Format(@" TIME={0}", newTimeOption));
             if (newDataTimestepOption != null)
                 databaseKwLines.Add(newDataTimestepOption);
 
@@ -1469,7 +1470,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                 databaseContentLines.Add(chosenElements);
 
             // Create the new keyword
-            if (databaseKwLines.Count > 0)
+            if (databaseKwLines.Count > 0 || databaseContentLines.Count > 0)
             {
                 // The keyword is rebuilt from scratch. Content options move to a new *DATABASE
                 // CONTENT in the first section.
@@ -1586,7 +1587,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
 
             List<Keyword> obsoleteKeywords = obsoleteSection.FindKeywords(OldKeyName);
             List<Keyword> newKeywords = newSection.FindKeywords(NewKeyName);
-            List<Keyword> assocKeywords = null;
+            List<Keyword> assocKeywords = new List<Keyword>();
 
             if (obsoleteKeywords.Count < 1)
                 return;
@@ -1604,7 +1605,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             }
 
             // Find keywords that have a set-based relation to these element keywords
-            if (AssocKeyName != null && AssocKeyName.Length > 0)
+            if (AssocKeyName != null && AssocKeyName.Length > 0 && assocSection != null)
                 assocKeywords = assocSection.FindKeywords(AssocKeyName);
 
             // Now we should copy all the content of the obsolete element keywords into the new syntax type keywords.
@@ -1661,9 +1662,8 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                 Match m = KeywordFile.SetLinePattern.Match(Group[i]);
                 if (m.Success)
                 {
-                    // The name is matched as a regex pattern after SET=, so it must not contain
-                    // regex metacharacters.
-                    Group[i] = Regex.Replace(Group[i], @"SET=[ \t]*" + OldName, "SET=" + NewName, RegexOptions.IgnoreCase);
+                    // The name is matched literally after SET=, up to the end of the line.
+                    Group[i] = Regex.Replace(Group[i], @"SET=[ \t]*" + Regex.Escape(OldName) + "$", p => "SET=" + NewName, RegexOptions.IgnoreCase);
                 }
             }
         }
@@ -1945,7 +1945,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                         else
                         {
                             // Set line using the depth value in place of X - remember depth should be -X - - X = 0 => depth = surface.
-                            kw.SetLine(lineIndex, string.Format(" DEPTH={0}", (foundNode.X * -1.0)));
+                            kw.SetLine(lineIndex, string.Format(NumberHandlerCulture.Culture, " DEPTH={0}", (foundNode.X * -1.0)));
 
                             foundSoilCurves = true;
                             needComment = false;
@@ -2027,11 +2027,10 @@ namespace BRANELOR.Cyrarex.ProjectImporter
 
             bool madeChanges = false;
             bool readForces = false;
-            // currElement is not reset between keywords. An element line repeating the last
-            // element of the previous *TIMETRACE gets no ELEMENT= line.
-            string currElement = null;
             foreach (Keyword kw in timetraceKWs)
             {
+                // Each *TIMETRACE starts with an ELEMENT= line, even for the previous one's element.
+                string currElement = null;
                 int nextLine = kw.NextContentLineAfter(0);
 
                 while (nextLine > 0)

@@ -143,7 +143,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             {
                 Match m = KeywordFile.SetLinePattern.Match(_contents[j]);
                 if (m.Success)
-                    _contents[j] = Regex.Replace(_contents[j], @"SET=[ \t]*" + OldName, "SET=" + NewName, RegexOptions.IgnoreCase);
+                    _contents[j] = Regex.Replace(_contents[j], @"SET=[ \t]*" + Regex.Escape(OldName) + "$", p => "SET=" + NewName, RegexOptions.IgnoreCase);
             }
         }
 

@@ -106,12 +106,13 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         }
 
         /// <summary>
-        /// A count above 1 is used because the first non-keyword line is the section header, so a
-        /// section with only its header counts as empty and Write leaves it out.
+        /// A named section's header is not counted, so a section with only its header counts as
+        /// empty and Write leaves it out. A section reduced by ReduceToNonKeywordContentOnly has no
+        /// header left, and each of its lines counts.
         /// </summary>
         public bool HasContent ()
         {
-            if (NonKeywordContent.Count > 1 || Keywords.Count > 0)
+            if (NonKeywordContent.Count > (string.IsNullOrEmpty(Name) ? 0 : 1) || Keywords.Count > 0)
                 return true;
             else
                 return false;

@@ -164,7 +164,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             foreach (string arg in cmdArgs)
             {
                 // Splitting on '=' cuts a value that contains '='; the V7 and V8 cases join the
-                // pieces back without the '=' signs, and other options read only the first piece.
+                // pieces back with the '=' signs, and other options read only the first piece.
                 cmdArg = arg.Split(new char[] { '=' });
                 // Remove starting Slash or dash if present
                 if (cmdArg[0].StartsWith("-") || cmdArg[0].StartsWith("/"))
@@ -186,7 +186,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                         {
                             for (int i = 1; i < cmdArg.Length; i++)
                             {
-                                V7Dir += cmdArg[i].Replace("\"", "");
+                                V7Dir += (i > 1 ? "=" : "") + cmdArg[i].Replace("\"", "");
                             }
                         }
                         break;
@@ -196,7 +196,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                         {
                             for (int i = 1; i < cmdArg.Length; i++)
                             {
-                                V8Dir += cmdArg[i].Replace("\"", "");
+                                V8Dir += (i > 1 ? "=" : "") + cmdArg[i].Replace("\"", "");
                             }
                         }
                         break;
@@ -339,7 +339,16 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             }
             else if (!V8Dir.Exists)
             {
-                if (Directory.CreateDirectory(V8Dir.FullPath).Exists)
+                bool created = false;
+                try
+                {
+                    created = Directory.CreateDirectory(V8Dir.FullPath).Exists;
+                }
+                catch (Exception)
+                {
+                    // Reported below as a directory that could not be created
+                }
+                if (created)
                 {
                     MessageManager.Add(MessageLevel.Info, "Created the Version 8 directory (" + DirectoryV8.Text + ")");
                 }

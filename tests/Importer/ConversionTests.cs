@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using BRANELOR.Cyrarex.ProjectImporter;
 using Xunit;
 
@@ -48,6 +50,45 @@ namespace BRANELOR.Cyrarex.Tests.Importer
         {
             string v8 = V7Files.Convert(ft => new SptKeywordFile(ft, null), ".spt", "*TIME| 0|*TIME| END=20|*TIME| START=10| END=30");
             Assert.Equal("$SUMMARY POSTPROCESSING|*TIME| START=10| END=20|*RESTART| LAST=run1.keyx|", v8);
+        }
+
+        [Fact]
+        public void ObsoleteElementSetsKeepOtherSetsAndNeedNoAssociatedSection()
+        {
+            string v8 = V7Files.Convert(ft => new KeyKeywordFile(ft, null), ".key", "*ELEM GEOM| SET=S1| 1, 10| SET=S1| 11, 20|*GEOMETRIC SETS| SET=S1| 1| SET=S10| 2");
+            Assert.Equal("$MODEL|*GEOMETRIC SETS| SET=S11| 1| SET=S10| 2|*ELEMENT SETS| SET=S1| 1, 10| SET=S11| 11, 20|", v8);
+            v8 = V7Files.Convert(ft => new KeyKeywordFile(ft, null), ".key", "*GUIDE SURFACE| VESSEL=NONE, SET=G1|*ELEM DAMP| SET=D+1| 1, 10| SET=D+1| 11, 20");
+            Assert.Equal("$MODEL|*GUIDE| SET=G1|*ELEMENT SETS| SET=D+1| 1, 10| SET=D+11| 11, 20|", v8);
+        }
+
+        [Fact]
+        public void CommentAboveASectionLeftWithNoKeywordsIsKept()
+        {
+            string v8 = V7Files.Convert(ft => new KeyKeywordFile(ft, null), ".key", "C kept|$LOAD CASE|*GUIDE SURFACE| VESSEL=NONE, SET=G1");
+            Assert.Equal("$MODEL|*GUIDE| SET=G1|C kept|", v8);
+        }
+
+        [Fact]
+        public void EachTimetraceStartsWithItsElement()
+        {
+            string v8 = V7Files.Convert(ft => new KeyKeywordFile(ft, null), ".key", "*TIMETRACE| TYPE=FORCE| 5, 1.0, 2.0|*TIMETRACE| TYPE=FORCE| 5, 3.0, 4.0");
+            Assert.Equal("$LOAD CASE|*TIMETRACE| TYPE=FORCE| ELEMENT=5| 1.0, 2.0| TYPE=FORCE| ELEMENT=5| 3.0, 4.0|", v8);
+        }
+
+        [Fact]
+        public void PyDepthIsWrittenWithAPointWhateverTheCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                string v8 = V7Files.Convert(ft => new KeyKeywordFile(ft, null), ".key", "*NODE| 1, 10.5, 0.0|*P-Y| NODE=1| 1.0, 2.0");
+                Assert.Equal("$PREPROCESSOR|*NODE| 1, 10.5, 0.0|$MODEL|*P-Y| SET=ALL| DEPTH=-10.5| 1.0, 2.0|", v8);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
