@@ -61,8 +61,10 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                     success = true;
                 }
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                MessageManager.Add(MessageLevel.Error, ex.Message);
+            }
             return success;
         }
 

@@ -55,7 +55,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                 foreach (FileType file in FileList)
                 {
                     // Every file is read whole before any parsing starts; any exception here,
-                    // including a missing file, is swallowed by the catch below and the method
+                    // including a missing file, is logged by the catch below and the method
                     // returns false.
                     string[] lines = File.ReadAllLines(file.FileHelper.FullPath);
                     if (file.FileHelper.ExtensionEquals(".FIL"))
@@ -91,7 +91,10 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                 Process();
                 retval = true;
             }
-            catch { }
+            catch (Exception ex)
+            {
+                LogManager.Add(ex.Message);
+            }
             return retval;
         }
 
@@ -391,9 +394,10 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                     if (currentLine.StartsWith("SET=", StringComparison.OrdinalIgnoreCase))
                     {
                         curName = currentLine.Substring(4).Trim();
-                        // The index is not advanced after this removal, because the following line
-                        // has shifted into the same index and must be examined next.
+                        // After this removal the following line has shifted into the same index,
+                        // so the search starts again from the line before it.
                         kw.RemoveLine(index);
+                        index = kw.NextContentLineAfter(index - 1);
                     }
                     else
                     {

@@ -72,7 +72,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
 
 
         /// <summary>
-        /// Reads only the first file. Any exception becomes a false return with no message.
+        /// Reads only the first file. Any exception is logged and becomes a false return.
         /// </summary>
         public virtual bool ReadAndProcess(IEnumerable<FileType> FileList)
         {
@@ -85,8 +85,10 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                 Process();
                 success = true;
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                LogManager.Add(ex.Message);
+            }
             return success;
         }
 
@@ -610,12 +612,16 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
 
-            Stream stream = assembly.GetManifestResourceStream(Location);
-            XmlReader schemaReader = XmlReader.Create(stream);
-            if (schemaReader == null)
-                return null;
-            XmlSerializer serializer = new XmlSerializer(typeof(KeywordFileSectionSyntax));
-            return (KeywordFileSectionSyntax)serializer.Deserialize(schemaReader);
+            using (Stream stream = assembly.GetManifestResourceStream(Location))
+            {
+                if (stream == null)
+                    return null;
+                using (XmlReader schemaReader = XmlReader.Create(stream))
+                {
+                    XmlSerializer serializer = new XmlSerializer(typeof(KeywordFileSectionSyntax));
+                    return (KeywordFileSectionSyntax)serializer.Deserialize(schemaReader);
+                }
+            }
         }
 
         #endregion

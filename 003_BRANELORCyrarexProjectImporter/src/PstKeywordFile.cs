@@ -375,8 +375,8 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             Regex rgxElAn = new Regex(@"^\s+TYPE\s*=\s*ELEMENT_ANGLE", RegexOptions.IgnoreCase);
             Regex rgxVeAn = new Regex(@"^\s+TYPE\s*=\s*VECTOR_ANGLE", RegexOptions.IgnoreCase);
 
-            // These flags and StartEndLine are not reset between keywords, so they carry over from
-            // one *TIMETRACE keyword to the next.
+            // ParametersStarted and StartEndLine are reset for each keyword below; the other flags
+            // gather what was changed in any *TIMETRACE keyword for the log.
             bool ParametersStarted = false;
             bool StartEndMoved, AxAn, ElAn, VeAn;
             StartEndMoved = AxAn = ElAn = VeAn = false;
@@ -391,6 +391,8 @@ namespace BRANELOR.Cyrarex.ProjectImporter
 
             foreach (Keyword kw in kws)
             {
+                ParametersStarted = false;
+                StartEndLine = null;
                 ii = kw.NextContentLineAfter(0);
 
                 while (ii > 0)
@@ -535,8 +537,8 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         private int ProcessTimetraceVectorAngle(Keyword keyword, int typeLineNo)
         {
             int dataLineNo = keyword.NextContentLineAfter(typeLineNo);
-            string typeLine = " TYPE=VECTOR_VECTOR_ANGLE";
-            keyword.SetLine(typeLineNo, typeLine);
+            string typeLine = keyword.GetLine(typeLineNo);
+            keyword.SetLine(typeLineNo, " TYPE=VECTOR_VECTOR_ANGLE");
 
             // failsafe: if the next data line contains START or END, skip it.
             if (dataLineNo > 0)
@@ -565,7 +567,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             {
                 keyword.SetLine(typeLineNo, "C " + typeLine);
                 keyword.SetLine(dataLineNo, "C " + dataLine);
-                keyword.InsertLine(typeLineNo, "C Invalid TYPE=AXIS_ANGLE specification removed");
+                keyword.InsertLine(typeLineNo, "C Invalid TYPE=VECTOR_ANGLE specification removed");
                 dataLineNo++;
             }
             else

@@ -221,10 +221,10 @@ public class SptKeywordFile  : KeywordFile
 
 		foreach (Keyword kw in keywords)
 		{
-			// As with *TIME, a null or single-line keyword stops all further *RANGES processing.
+			// As with *TIME, a null or single-line keyword is skipped.
 			if (kw == null || kw.LineCount() < 2)
 			{
-				return;
+				continue;
 			}
 
 			if (output == null)
@@ -341,7 +341,7 @@ public class SptKeywordFile  : KeywordFile
 				if (idx1 < 0 && Int32.TryParse(origLine1, out label))
 				{
 					kw.RemoveLine(line1);
-					--line1;
+					line2 = --line1;
 				}
 				else
 				{
@@ -463,6 +463,7 @@ public class SptKeywordFile  : KeywordFile
 					// AXIS otherwise.
 					case 2:
 						{
+							data2 = "";
 							for (int i = 0, len = kw.LineCount(); i < len; ++i)
 							{
 								string		line = kw.GetLine(i);

@@ -49,5 +49,19 @@ namespace BRANELOR.Cyrarex.Tests.Importer
             string v8 = V7Files.Convert(ft => new SptKeywordFile(ft, null), ".spt", "*TIME| 0|*TIME| END=20|*TIME| START=10| END=30");
             Assert.Equal("$SUMMARY POSTPROCESSING|*TIME| START=10| END=20|*RESTART| LAST=run1.keyx|", v8);
         }
+
+        [Fact]
+        public void PstMovesStartEndAfterTheTypeLineInEachTimetrace()
+        {
+            string v8 = V7Files.Convert(ft => new PstKeywordFile(ft, null), ".pst", "*TIMETRACE| TYPE=TENSION| 1, 2|*TIMETRACE| START=0, END=10| TYPE=TENSION| 3, 4");
+            Assert.Equal("$DATABASE POSTPROCESSING|*TIMETRACE| TYPE=TENSION| 1, 2| TYPE=TENSION| START=0, END=10| 3, 4|*RESTART| LAST=run1.keyx|", v8);
+        }
+
+        [Fact]
+        public void SptConvertsTheAxisVectorPairAfterAnOldLabelLine()
+        {
+            string v8 = V7Files.Convert(ft => new SptKeywordFile(ft, null), ".spt", "*AXIS/VECTORS| 1| NAME=V1| DATA=1, 0, 0");
+            Assert.Equal("$SUMMARY POSTPROCESSING|*AXIS/VECTOR| VECTOR=V1| 1, 0, 0|*RESTART| LAST=run1.keyx|", v8);
+        }
     }
 }

@@ -16,10 +16,11 @@ namespace BRANELOR.Cyrarex.ProjectImporter.Relationships {
 
 		static GuiKeywordRelationships() {
 			System.Reflection.Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
-			System.IO.Stream strm = asm.GetManifestResourceStream("BRANELOR.Cyrarex.ProjectImporter.GUIKeywordRelationships.GUIKeywordRelationships.xml");
-			System.Xml.XmlReader reader = System.Xml.XmlReader.Create(strm);
-			System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(typeof(GuiKeywordRelationships));
-			_relationships = (GuiKeywordRelationships)ser.Deserialize(reader);
+			using (System.IO.Stream strm = asm.GetManifestResourceStream("BRANELOR.Cyrarex.ProjectImporter.GUIKeywordRelationships.GUIKeywordRelationships.xml"))
+			using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(strm)) {
+				System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(typeof(GuiKeywordRelationships));
+				_relationships = (GuiKeywordRelationships)ser.Deserialize(reader);
+			}
 		}
 
 		static public FileType GetFileType(string FileName) {
