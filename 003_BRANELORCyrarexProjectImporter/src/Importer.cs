@@ -194,7 +194,9 @@ namespace BRANELOR.Cyrarex.ProjectImporter {
 		/// </summary>
 		public bool IsInV7Directories(string path) {
 			String pathUC = Path.GetFullPath(path);
-			if (pathUC.StartsWith(_topLevelDirV7.FullPath, StringComparison.OrdinalIgnoreCase)) return true;
+			// Whole folder names are compared, so "C:\ab\x" is not in "C:\a".
+			String dirV7 = _topLevelDirV7.FullPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			if (pathUC.StartsWith(dirV7, StringComparison.OrdinalIgnoreCase)) return true;
 			return false;
 		}
 
