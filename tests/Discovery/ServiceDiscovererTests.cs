@@ -23,16 +23,31 @@ namespace BRANELOR.Cyrarex.Tests.Discovery
             var type = typeof(ServiceDiscoverer).Assembly.GetType("BRANELOR.Cyrarex.Util.DirectDiscoveryService");
             var service = Activator.CreateInstance(type, Hidden, null, new object[] { new Reporter(), "9.9.1", Probe }, null);
             var address = "http://localhost:8000/BRANELOR/Cyrarex/9.9.1/Discovery/IProbeService/0/";
-            type.GetMethod("Start", Hidden).Invoke(service, null);
-            try
+            OnOwnThread(() =>
             {
-                Assert.ThrowsAny<Win32Exception>(() => Listen(address));
-            }
-            finally
-            {
-                type.GetMethod("Stop", Hidden).Invoke(service, null);
-            }
-            Listen(address);
+                type.GetMethod("Start", Hidden).Invoke(service, null);
+                try
+                {
+                    Assert.ThrowsAny<Win32Exception>(() => Listen(address));
+                }
+                finally
+                {
+                    type.GetMethod("Stop", Hidden).Invoke(service, null);
+                }
+                Listen(address);
+            });
+        }
+
+        // Mono's WCF leaves a completed ambient transaction on the thread that opens and closes the
+        // host, and SQLite's Open on that thread then throws; a thread of its own ends with it.
+        static void OnOwnThread(Action action)
+        {
+            Exception error = null;
+            var thread = new Thread(() => { try { action(); } catch (Exception e) { error = e; } });
+            thread.Start();
+            thread.Join();
+            if (error != null)
+                throw error;
         }
 
         [Fact]

@@ -9,6 +9,8 @@ using Xunit;
 namespace BRANELOR.Cyrarex.Tests.Importer
 {
     // Lines are joined with '|' in both the V7 input and the expected V8 text.
+    // LogManager and the conversions' shared state are static: the classes that use them run one at a time.
+    [Collection("Importer")]
     public class ConversionTests
     {
         [Fact]

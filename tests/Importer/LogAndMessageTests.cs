@@ -6,6 +6,8 @@ using Xunit;
 
 namespace BRANELOR.Cyrarex.Tests.Importer
 {
+    // LogManager and the conversions' shared state are static: the classes that use them run one at a time.
+    [Collection("Importer")]
     public class LogAndMessageTests
     {
         [Fact]

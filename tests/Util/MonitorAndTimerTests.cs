@@ -42,10 +42,10 @@ namespace BRANELOR.Cyrarex.Tests.Util
             using (var timer = new SafeTimer(s => Interlocked.Increment(ref ticks), null, 20))
             {
                 timer.Start(true);
-                Thread.Sleep(200);
+                // The ticks come from pool threads, which other tests running at the same time may hold for a while.
+                Assert.True(SpinWait.SpinUntil(() => ticks >= 2, 5000));
                 timer.Stop();
                 int stopped = ticks;
-                Assert.True(stopped >= 2);
                 Thread.Sleep(100);
                 Assert.Equal(stopped, ticks);
             }
