@@ -155,18 +155,6 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 		}
 
 		/// <summary>
-		/// This subscribes to the SubCommands of the single Command and to the whole Commands
-		/// collection, recursing through every level.
-		/// </summary>
-		private void AddSubscriptions() {
-			CommandModel command = CreateCommandBinding.GetCommand(d);
-			if (command != null) {
-				AddSubscriptions(command.SubCommands);
-			}
-			AddSubscriptions(CreateCommandBinding.GetCommands(d));
-		}
-
-		/// <summary>
 		/// The weak listener is attached only when the collection is observable; plain enumerables
 		/// are still walked for nested observable SubCommands. Null entries are skipped.
 		/// </summary>
@@ -231,23 +219,6 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
 			}
 			catch {}
 
-		}
-
-		/// <summary>
-		/// This flattens the command and all its descendants depth-first, with the root first. For
-		/// a root A whose SubCommands are B and C, and where B has D, the result is A, B, C, D.
-		/// </summary>
-		private static IEnumerable<CommandModel> GetCommandModelList(CommandModel rootCmd) {
-			var cmdList = new List<CommandModel>();
-			if (rootCmd != null) {
-
-				// allow a null element to be passed.
-				cmdList.Add(rootCmd);
-				FindSubCommands(rootCmd, cmdList);
-			}
-			
-
-			return cmdList;
 		}
 
 		/// <summary>
