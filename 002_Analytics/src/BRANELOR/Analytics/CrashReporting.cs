@@ -351,15 +351,15 @@ namespace BRANELOR.Analytics {
 
 				// Hardware related data
 				result.AppendLine();
-				foreach (KeyValuePair<String, String> timing in SystemInfo.GetCPUNames())
-					AppendReportLine(result, timing.Key, timing.Value);
+				foreach (KeyValuePair<String, String> cpu in SystemInfo.GetCPUNames())
+					AppendReportLine(result, cpu.Key, cpu.Value);
 
 				result.AppendLine();
 				// Each graphics entry prints its name as a heading line, with its key-value
 				// details beneath it.
-				foreach (KeyValuePair<String, Dictionary<String, String>> value in SystemInfo.GetGFXDetails()) {
-					AppendReportLine(result, value.Key, null);
-					foreach (KeyValuePair<String, String> kvp in value.Value) {
+				foreach (KeyValuePair<String, Dictionary<String, String>> adapter in SystemInfo.GetGFXDetails()) {
+					AppendReportLine(result, adapter.Key, null);
+					foreach (KeyValuePair<String, String> kvp in adapter.Value) {
 						AppendReportLine(result, kvp.Key, kvp.Value);
 					}
 				}
