@@ -14,60 +14,60 @@ namespace BRANELOR.Analytics
         public static readonly DependencyProperty ReportProperty = DependencyProperty.Register(StringResources.DecodeString(-101520618), typeof(string), typeof(CrashReportDialog));
         public static readonly DependencyProperty AttachedFileProperty = DependencyProperty.Register(StringResources.DecodeString(-101520637), typeof(string), typeof(CrashReportDialog));
         public static readonly DependencyProperty HasAttachedFileProperty = DependencyProperty.Register(StringResources.DecodeString(-101520586), typeof(bool), typeof(CrashReportDialog), new FrameworkPropertyMetadata(false));
-        public static readonly DependencyProperty SkipCrashReportProperty = DependencyProperty.Register(StringResources.DecodeString(-101520600), typeof(bool), typeof(CrashReportDialog), new FrameworkPropertyMetadata(false, new PropertyChangedCallback(BRANELOR.Analytics.CrashReportDialog.OnSkipCrashReportChanged)));
+        public static readonly DependencyProperty SkipCrashReportProperty = DependencyProperty.Register(StringResources.DecodeString(-101520600), typeof(bool), typeof(CrashReportDialog), new FrameworkPropertyMetadata(false, new PropertyChangedCallback(OnSkipCrashReportChanged)));
         public string AppName
         {
             get
             {
-                return (string)base.GetValue(BRANELOR.Analytics.CrashReportDialog.AppNameProperty);
+                return (string)GetValue(AppNameProperty);
             }
             set
             {
-                base.SetValue(BRANELOR.Analytics.CrashReportDialog.AppNameProperty, value);
+                SetValue(AppNameProperty, value);
             }
         }
         public string Report
         {
             get
             {
-                return (string)base.GetValue(BRANELOR.Analytics.CrashReportDialog.ReportProperty);
+                return (string)GetValue(ReportProperty);
             }
             set
             {
-                base.SetValue(BRANELOR.Analytics.CrashReportDialog.ReportProperty, value);
+                SetValue(ReportProperty, value);
             }
         }
         public string AttachedFile
         {
             get
             {
-                return (string)base.GetValue(BRANELOR.Analytics.CrashReportDialog.AttachedFileProperty);
+                return (string)GetValue(AttachedFileProperty);
             }
             set
             {
-                base.SetValue(BRANELOR.Analytics.CrashReportDialog.AttachedFileProperty, value);
+                SetValue(AttachedFileProperty, value);
             }
         }
         public bool HasAttachedFile
         {
             get
             {
-                return (bool)base.GetValue(BRANELOR.Analytics.CrashReportDialog.HasAttachedFileProperty);
+                return (bool)GetValue(HasAttachedFileProperty);
             }
             set
             {
-                base.SetValue(BRANELOR.Analytics.CrashReportDialog.HasAttachedFileProperty, value);
+                SetValue(HasAttachedFileProperty, value);
             }
         }
         public bool SkipCrashReport
         {
             get
             {
-                return (bool)base.GetValue(BRANELOR.Analytics.CrashReportDialog.SkipCrashReportProperty);
+                return (bool)GetValue(SkipCrashReportProperty);
             }
             set
             {
-                base.SetValue(BRANELOR.Analytics.CrashReportDialog.SkipCrashReportProperty, value);
+                SetValue(SkipCrashReportProperty, value);
             }
         }
         internal CrashReportDialog(string report, string attachedFile)
@@ -87,7 +87,7 @@ namespace BRANELOR.Analytics
         /// </summary>
         private static void OnSkipCrashReportChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            BRANELOR.Analytics.CrashReportDialog crashReportDialog = o as BRANELOR.Analytics.CrashReportDialog;
+            CrashReportDialog crashReportDialog = o as CrashReportDialog;
             if (crashReportDialog != null)
             {
                 CrashReporting.GenerateCrashReports = !crashReportDialog.SkipCrashReport;
