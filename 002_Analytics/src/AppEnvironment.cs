@@ -10,31 +10,27 @@ internal static class AppEnvironment
 {
     internal static string GetReportFilePath()
     {
-        string path;
         try
         {
             // The folder under Reporting_Server_Root is named after the entry module without its
             // extension. Any failure, such as an unset setting or invalid characters, gives null.
-            path = Path.Combine(Settings.Default.Reporting_Server_Root, Path.GetFileNameWithoutExtension(AppEnvironment.GetAppName(false)));
+            return Path.Combine(Settings.Default.Reporting_Server_Root, Path.GetFileNameWithoutExtension(AppEnvironment.GetAppName(false)));
         }
         catch
         {
-            path = null;
+            return null;
         }
-        return path;
     }
     internal static bool ReportServerExists()
     {
-        bool result;
         try
         {
-            result = Directory.Exists(Settings.Default.Reporting_Server_Root);
+            return Directory.Exists(Settings.Default.Reporting_Server_Root);
         }
         catch
         {
-            result = false;
+            return false;
         }
-        return result;
     }
     internal static string FormatDate(DateTime date)
     {
@@ -73,7 +69,6 @@ internal static class AppEnvironment
     }
     internal static string GetAppName(bool withoutExtension)
     {
-        string result;
         try
         {
             // GetEntryAssembly can be null when the host is unmanaged. The resulting exception is
@@ -83,29 +78,26 @@ internal static class AppEnvironment
             {
                 text = Path.GetFileNameWithoutExtension(text);
             }
-            result = text;
+            return text;
         }
         catch
         {
-            result = StringResources.DecodeString(-101520394);
+            return StringResources.DecodeString(-101520394);
         }
-        return result;
     }
     internal static string GetBuildConfiguration()
     {
         object[] array = Assembly.GetExecutingAssembly().GetCustomAttributes(true);
         // Returns the first configuration attribute, or an empty string when there is none.
         AssemblyConfigurationAttribute assemblyConfigurationAttribute = Enumerable.FirstOrDefault<object>(array, attribute => attribute is AssemblyConfigurationAttribute) as AssemblyConfigurationAttribute;
-        string result;
         if (assemblyConfigurationAttribute != null)
         {
-            result = assemblyConfigurationAttribute.Configuration;
+            return assemblyConfigurationAttribute.Configuration;
         }
         else
         {
-            result = string.Empty;
+            return string.Empty;
         }
-        return result;
     }
     /// <summary>
     /// Save failures are ignored, so closing the dialog never throws.
