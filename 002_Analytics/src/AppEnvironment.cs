@@ -59,13 +59,7 @@ internal static class AppEnvironment
     internal static string GetVersionString()
     {
         Version version = Assembly.GetExecutingAssembly().GetName().Version;
-        return string.Format(StringResources.DecodeString(-101520423), new object[]
-        {
-            version.Major,
-            version.Minor,
-            version.Build,
-            version.Revision
-        });
+        return string.Format(StringResources.DecodeString(-101520423), version.Major, version.Minor, version.Build, version.Revision);
     }
     internal static string GetAppName(bool withoutExtension)
     {
@@ -89,7 +83,7 @@ internal static class AppEnvironment
     {
         object[] array = Assembly.GetExecutingAssembly().GetCustomAttributes(true);
         // Returns the first configuration attribute, or an empty string when there is none.
-        AssemblyConfigurationAttribute assemblyConfigurationAttribute = Enumerable.FirstOrDefault<object>(array, attribute => attribute is AssemblyConfigurationAttribute) as AssemblyConfigurationAttribute;
+        AssemblyConfigurationAttribute assemblyConfigurationAttribute = array.FirstOrDefault(attribute => attribute is AssemblyConfigurationAttribute) as AssemblyConfigurationAttribute;
         if (assemblyConfigurationAttribute != null)
         {
             return assemblyConfigurationAttribute.Configuration;
