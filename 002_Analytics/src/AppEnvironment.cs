@@ -8,7 +8,7 @@ using BRANELOR.Analytics.Properties;
 /// </summary>
 internal static class AppEnvironment
 {
-    internal static string GetReportFilePath()
+    internal static string GetReportFolder()
     {
         try
         {

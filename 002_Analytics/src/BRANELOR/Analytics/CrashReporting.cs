@@ -70,8 +70,8 @@ namespace BRANELOR.Analytics {
 			// below fail inside their own try blocks.
 			try {
 
-				crpFilePath = Path.Combine(AppEnvironment.GetReportFilePath(), Analytics.Properties.Settings.Default.Crash_Report_Config);
-				crsFilePath = Path.Combine(AppEnvironment.GetReportFilePath(), Analytics.Properties.Settings.Default.Crash_Stats);
+				crpFilePath = Path.Combine(AppEnvironment.GetReportFolder(), Analytics.Properties.Settings.Default.Crash_Report_Config);
+				crsFilePath = Path.Combine(AppEnvironment.GetReportFolder(), Analytics.Properties.Settings.Default.Crash_Stats);
 
 			} catch {
 				// Cannot access application data directory, cannot do anything about it now
@@ -244,7 +244,7 @@ namespace BRANELOR.Analytics {
 		private static String generateDateDirectory(DateTime timestamp) {
 			// Month and day are not zero-padded, so the folders end like ...\3\7 for the 7th of
 			// March.
-			return Path.Combine(AppEnvironment.GetReportFilePath(), Analytics.Properties.Settings.Default.Crash_Report_Dir,
+			return Path.Combine(AppEnvironment.GetReportFolder(), Analytics.Properties.Settings.Default.Crash_Report_Dir,
 				String.Format("{0}\\{1}\\{2}", timestamp.Year, timestamp.Month, timestamp.Day));
 		}
 

@@ -52,7 +52,7 @@ namespace BRANELOR.Analytics {
 			// On failure optFilePath stays null. checkSettingsForWritingRights then returns false,
 			// so no usage report is written.
 			try {
-				optFilePath = Path.Combine(AppEnvironment.GetReportFilePath(), Analytics.Properties.Settings.Default.Usage_Stats_Config);
+				optFilePath = Path.Combine(AppEnvironment.GetReportFolder(), Analytics.Properties.Settings.Default.Usage_Stats_Config);
 			}
 			catch {
 				// No application data access => no statistics => no need 
@@ -164,7 +164,7 @@ namespace BRANELOR.Analytics {
 					if (ContainsStats && checkSettingsForWritingRights()) {
 						// One file per Windows user name, appended each session, so a shared
 						// location collects one history per user.
-						String fileName = Path.Combine(AppEnvironment.GetReportFilePath(), Analytics.Properties.Settings.Default.Usage_Stats_Dir, Environment.UserName + ".report");
+						String fileName = Path.Combine(AppEnvironment.GetReportFolder(), Analytics.Properties.Settings.Default.Usage_Stats_Dir, Environment.UserName + ".report");
 						Directory.CreateDirectory(Path.GetDirectoryName(fileName));
 						File.AppendAllText(fileName, GenerateUsageReport());
 					}

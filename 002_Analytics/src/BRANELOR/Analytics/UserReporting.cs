@@ -17,7 +17,7 @@ namespace BRANELOR.Analytics
         {
             // If the path cannot be built, the folder stays null and every later step fails
             // quietly.
-            try { fileReportFolder = Path.Combine(AppEnvironment.GetReportFilePath(), category); }
+            try { fileReportFolder = Path.Combine(AppEnvironment.GetReportFolder(), category); }
             catch { }
         }
 
