@@ -255,7 +255,7 @@ namespace BRANELOR.Analytics
 							// creates the key path.
 							using (pathKey = key.CreateSubKey(regKeyPath, RegistryKeyPermissionCheck.ReadWriteSubTree))
 							{
-								// ... to see what's in it
+								// ... to store the value in it
 								if (pathKey != null)
 								{
 									// Stored as a DWORD so it matches the Int32 cast on read.
@@ -379,7 +379,7 @@ namespace BRANELOR.Analytics
 						{
 							using (pathKey = key.CreateSubKey(regKeyPath, RegistryKeyPermissionCheck.ReadWriteSubTree))
 							{
-								// ... to see what's in it
+								// ... to store the value in it
 								if (pathKey != null)
 								{
 									pathKey.SetValue("DatabasePath", path, RegistryValueKind.String);
