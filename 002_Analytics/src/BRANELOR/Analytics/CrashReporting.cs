@@ -70,8 +70,8 @@ namespace BRANELOR.Analytics {
 			// below fail inside their own try blocks.
 			try {
 
-				crpFilePath = Path.Combine(AppEnvironment.GetReportFilePath(), Analytics.Properties.Settings.Default.Crash_Report_Config);
-				crsFilePath = Path.Combine(AppEnvironment.GetReportFilePath(), Analytics.Properties.Settings.Default.Crash_Stats);
+				crpFilePath = Path.Combine(AppEnvironment.GetReportFolder(), Analytics.Properties.Settings.Default.Crash_Report_Config);
+				crsFilePath = Path.Combine(AppEnvironment.GetReportFolder(), Analytics.Properties.Settings.Default.Crash_Stats);
 
 			} catch {
 				// Cannot access application data directory, cannot do anything about it now
@@ -244,7 +244,7 @@ namespace BRANELOR.Analytics {
 		private static String generateDateDirectory(DateTime timestamp) {
 			// Month and day are not zero-padded, so the folders end like ...\3\7 for the 7th of
 			// March.
-			return Path.Combine(AppEnvironment.GetReportFilePath(), Analytics.Properties.Settings.Default.Crash_Report_Dir,
+			return Path.Combine(AppEnvironment.GetReportFolder(), Analytics.Properties.Settings.Default.Crash_Report_Dir,
 				String.Format("{0}\\{1}\\{2}", timestamp.Year, timestamp.Month, timestamp.Day));
 		}
 
@@ -351,15 +351,15 @@ namespace BRANELOR.Analytics {
 
 				// Hardware related data
 				result.AppendLine();
-				foreach (KeyValuePair<String, String> timing in SystemInfo.GetCPUNames())
-					AppendReportLine(result, timing.Key, timing.Value);
+				foreach (KeyValuePair<String, String> cpu in SystemInfo.GetCPUNames())
+					AppendReportLine(result, cpu.Key, cpu.Value);
 
 				result.AppendLine();
 				// Each graphics entry prints its name as a heading line, with its key-value
 				// details beneath it.
-				foreach (KeyValuePair<String, Dictionary<String, String>> value in SystemInfo.GetGFXDetails()) {
-					AppendReportLine(result, value.Key, null);
-					foreach (KeyValuePair<String, String> kvp in value.Value) {
+				foreach (KeyValuePair<String, Dictionary<String, String>> adapter in SystemInfo.GetGFXDetails()) {
+					AppendReportLine(result, adapter.Key, null);
+					foreach (KeyValuePair<String, String> kvp in adapter.Value) {
 						AppendReportLine(result, kvp.Key, kvp.Value);
 					}
 				}
