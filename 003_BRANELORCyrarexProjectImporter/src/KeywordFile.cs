@@ -354,7 +354,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         /// Returns the first section, in dictionary enumeration order, whose syntax accepts the
         /// keyword.
         /// </summary>
-        private string FindApproriateSectionName(string KeywordName, Dictionary<string, KeywordFileSectionSyntax> Syntaxes)
+        private string FindAppropriateSectionName(string KeywordName, Dictionary<string, KeywordFileSectionSyntax> Syntaxes)
         {
             // Find the first section where this keyword might fit.  This search is done in a specific order
             foreach (string SectionName in Syntaxes.Keys)
@@ -408,8 +408,8 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                     if (!belongsInSection)
                     {
                         // This keyword should be in a different section, figure out which section it belongs in.
-                        string approriateSectionName = FindApproriateSectionName(ks.Name, Syntaxes);
-                        if (approriateSectionName == null)
+                        string appropriateSectionName = FindAppropriateSectionName(ks.Name, Syntaxes);
+                        if (appropriateSectionName == null)
                         {
                             // Don't know where the keyword belongs,
                             // comment it out and leave it in the parent section
@@ -419,11 +419,11 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                         else
                         {
                             // Move the keyword to its new section
-                            KeywordFileSection newSect = FindSection(approriateSectionName);
+                            KeywordFileSection newSect = FindSection(appropriateSectionName);
                             if (newSect == null)
                             {
                                 // Create the new section
-                                newSect = new KeywordFileSection(approriateSectionName);
+                                newSect = new KeywordFileSection(appropriateSectionName);
                                 Sections.Add(newSect);
                                 nSect++;
                             }
