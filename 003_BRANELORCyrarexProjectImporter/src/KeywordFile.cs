@@ -584,9 +584,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
 
         static KeywordFileSectionSyntax GetStandardSectionSyntax(string SectionName)
         {
-            KeywordFileSectionSyntax rt = GetSectionSyntax(SectionName);
-
-            return rt;
+            return GetSectionSyntax(SectionName);
         }
 
         /// <summary>
