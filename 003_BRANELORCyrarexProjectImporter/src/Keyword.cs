@@ -37,7 +37,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         /// </summary>
         public Keyword(IEnumerable<string> KeywordContents)
         {
-            bool FoundKeyword = true;
+            bool BeforeKeyword = true;
             this._name = null;
             _preKeyword = new List<string>();
             _contents = new List<string>();
@@ -48,10 +48,10 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                 // should hold exactly one keyword line.
                 if (KeywordFile.KeywordLinePattern.Match(Line).Success)
                 {
-                    FoundKeyword = false;    // we've hit the keyword, note that we've found it and start storing the rest of the lines
+                    BeforeKeyword = false;    // we've hit the keyword, note that we've found it and start storing the rest of the lines
                     _name = Line;
                 }
-                if (FoundKeyword) _preKeyword.Add(Line);  // We check here so that keyword line is not itself stored as preKeyword
+                if (BeforeKeyword) _preKeyword.Add(Line);  // We check here so that keyword line is not itself stored as preKeyword
                 else _contents.Add(Line);                // are out of prekeyword
             }
         }
