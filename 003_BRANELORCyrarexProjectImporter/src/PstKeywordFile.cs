@@ -169,7 +169,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         private void RemoveStructureType(Keyword kw)
         {
             Regex regex = new Regex(@"^\s+TYPE\s*=\s*(?<type>.*)", RegexOptions.IgnoreCase);
-            bool RvlymType = false;
+            bool StructureType = false;
             bool Updated = false;
 
             int ii;
@@ -178,9 +178,9 @@ namespace BRANELOR.Cyrarex.ProjectImporter
                 Match mm = regex.Match(kw.GetLine(ii));
                 if (mm.Success)
                 {
-                    RvlymType = (mm.Groups["type"].Value.StartsWith("structure", StringComparison.OrdinalIgnoreCase));
+                    StructureType = (mm.Groups["type"].Value.StartsWith("structure", StringComparison.OrdinalIgnoreCase));
                 }
-                if (RvlymType)
+                if (StructureType)
                 {
                     kw.RemoveLine(ii);
                     Updated = true;
