@@ -81,10 +81,10 @@ public class SptKeywordFile  : KeywordFile
 
 		// Process the AXIS/VECTORS keyword.
 		// Has to be done before moving the keywords into the correct location.
-		ProcesseAxisVectorKeywords();
+		ProcessAxisVectorKeywords();
 
 		// Process the *PARA keyword.
-		ProcesseParaKeywords();
+		ProcessParaKeywords();
 
 		// Add the *RESTART keyword.
 		AddRestart();
@@ -316,7 +316,7 @@ public class SptKeywordFile  : KeywordFile
 		}
 	}
 
-	private void ProcesseAxisVectorKeywords()
+	private void ProcessAxisVectorKeywords()
 	{
 		List<Keyword>	keywords = FindKeywords("*AXIS/VECTORS");
 
@@ -412,7 +412,7 @@ public class SptKeywordFile  : KeywordFile
 		}
 	}
 
-	private void ProcesseParaKeywords()
+	private void ProcessParaKeywords()
 	{
 		List<Keyword>	keywords = FindKeywords("*PARA");
 
