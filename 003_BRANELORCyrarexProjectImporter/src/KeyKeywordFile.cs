@@ -1145,7 +1145,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             SetWaveGeneralOption(ref gwi.FloatRaoForces, floatRaoForces, "FLOAT_RAO_FORCES=");
         }
 
-        private void SetWaveGeneralFloatQTDForces(WaveGeneralInfo gwi, string floatQtfForces)
+        private void SetWaveGeneralFloatQTFForces(WaveGeneralInfo gwi, string floatQtfForces)
         {
             SetWaveGeneralOption(ref gwi.FloatQtfForces, floatQtfForces, "FLOAT_QTF_FORCES=");
         }
