@@ -2188,10 +2188,10 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             // lines do not match. The replace covers every HYSTERESIS on the line.
             Regex regexHysteresisPattern = new Regex(@"[,\s]HYSTERESIS\s*=");
 
-            List<Keyword> geomicSetKWs = FindKeywords("*GEOMETRIC SETS", "$MODEL");
+            List<Keyword> geometricSetKWs = FindKeywords("*GEOMETRIC SETS", "$MODEL");
 
             bool madeChanges = false;
-            foreach (Keyword kw in geomicSetKWs)
+            foreach (Keyword kw in geometricSetKWs)
             {
                 int nextLine = kw.NextContentLineAfter(0);
 
