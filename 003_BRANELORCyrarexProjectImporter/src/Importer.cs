@@ -193,10 +193,10 @@ namespace BRANELOR.Cyrarex.ProjectImporter {
 		/// Determines if the given path is in one of the Version 7 Project directories which this importer has been asked to import from.
 		/// </summary>
 		public bool IsInV7Directories(string path) {
-			String pathUC = Path.GetFullPath(path);
+			String fullPath = Path.GetFullPath(path);
 			// Whole folder names are compared, so "C:\ab\x" is not in "C:\a".
 			String dirV7 = _topLevelDirV7.FullPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-			if (pathUC.StartsWith(dirV7, StringComparison.OrdinalIgnoreCase)) return true;
+			if (fullPath.StartsWith(dirV7, StringComparison.OrdinalIgnoreCase)) return true;
 			return false;
 		}
 
