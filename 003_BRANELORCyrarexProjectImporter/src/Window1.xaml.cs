@@ -363,7 +363,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             Importer Imp = new Importer(V7Dir, V8Dir, V7ProjectName, _guiPath, LaunchGUI, this, Dispatcher);
             // The import runs on a pool thread to keep the window responsive; UI updates go
             // through the Dispatcher passed to the Importer.
-            System.Threading.ThreadPool.QueueUserWorkItem((param0) =>
+            System.Threading.ThreadPool.QueueUserWorkItem((state) =>
                 {
                     Imp.ImportProjectDirs();
                 });
