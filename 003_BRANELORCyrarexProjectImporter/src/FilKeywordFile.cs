@@ -151,9 +151,8 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             hsParserTags["GEN="] = DataLineParser.TagType.TagSingleValue;
             foreach (Keyword oldHsKw in hsList)
             {
-                // Content lines are read from index 0 onward, not from the first line after 0. The
-                // check that every line was converted, further down, depends on the same
-                // convention.
+                // Content lines are read from the first line after 0, the keyword line. The check
+                // that every line was converted, further down, depends on the same convention.
                 int index = oldHsKw.NextContentLineAfter(0);
                 OldHotSpotInfo currentSet = null;
                 while (index != -1)
