@@ -3,9 +3,6 @@ namespace BRANELOR.Cyrarex.ProjectImporter
 	// The kind of content held on a single line of a keyword file.
 	internal enum LineType
 	{
-		/// <summary>
-		/// The kind of content held on one line of a keyword file.
-		/// </summary>
 		section,
 		keyword,
 		entries,
