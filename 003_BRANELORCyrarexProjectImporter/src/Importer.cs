@@ -66,7 +66,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter {
 
 			MessageManager.Add(MessageLevel.Info, "Starting Import");
 			DirectoryRecursor.Process(	_topLevelDirV7.FullPath,	// Start directory
-						(DirectoryRecursor.FileCallback)null,						// File callback
+						null,					// File callback
 						DirCallback,			// Directory callback
 						ReportingCallback,		// Reporting Callback
 						this,
