@@ -52,7 +52,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         public string Message { get; set; }
 
         /// <summary>
-        /// Create a ProjectImporterMessage
+        /// Create a MessageInfo
         /// </summary>
         /// <param name="Lvl">message level</param>
         /// <param name="Msg">message text</param>
@@ -81,7 +81,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         #region Private Members
 
         /// <summary>
-        /// Collection of ProjectImporterMessage objects
+        /// Collection of MessageInfo objects
         /// </summary>
         private static ObservableCollection<MessageInfo> _messages = new ObservableCollection<MessageInfo>();
 
@@ -113,7 +113,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
         /// <summary>
         /// Add a message to the Messages collection
         /// </summary>
-        /// <param name="Lvl">level of message (ProjectImporterMessageLevel)</param>
+        /// <param name="Lvl">level of message (MessageLevel)</param>
         /// <param name="Msg">message text</param>
         public static void Add(MessageLevel Lvl, string Msg)
         {
