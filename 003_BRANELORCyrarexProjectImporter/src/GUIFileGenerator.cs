@@ -21,16 +21,16 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             StringBuilder outFL3File = new StringBuilder(buffersize);
             // The return value is the count of paths written: 1 gives only the keyword file, 2
             // adds the FLX, and 3 adds the FL3; zero or a negative value yields an empty list.
-            int ok = GenerateKeywordFiles(FileName, outKFile, buffersize, outFLXFile, buffersize, outFL3File, buffersize);
+            int fileCount = GenerateKeywordFiles(FileName, outKFile, buffersize, outFLXFile, buffersize, outFL3File, buffersize);
 
             
-            if (ok > 0)
+            if (fileCount > 0)
                 generatedFiles.Add(outKFile.ToString());
 
-            if (ok > 1)
+            if (fileCount > 1)
                 generatedFiles.Add(outFLXFile.ToString());
 
-            if (ok > 2)
+            if (fileCount > 2)
                 generatedFiles.Add(outFL3File.ToString());
 
             return generatedFiles;
