@@ -1145,7 +1145,7 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             SetWaveGeneralOption(ref gwi.FloatRaoForces, floatRaoForces, "FLOAT_RAO_FORCES=");
         }
 
-        private void SetWaveGeneralFloatQTDForces(WaveGeneralInfo gwi, string floatQtfForces)
+        private void SetWaveGeneralFloatQTFForces(WaveGeneralInfo gwi, string floatQtfForces)
         {
             SetWaveGeneralOption(ref gwi.FloatQtfForces, floatQtfForces, "FLOAT_QTF_FORCES=");
         }
@@ -2188,10 +2188,10 @@ namespace BRANELOR.Cyrarex.ProjectImporter
             // lines do not match. The replace covers every HYSTERESIS on the line.
             Regex regexHysteresisPattern = new Regex(@"[,\s]HYSTERESIS\s*=");
 
-            List<Keyword> geomicSetKWs = FindKeywords("*GEOMETRIC SETS", "$MODEL");
+            List<Keyword> geometricSetKWs = FindKeywords("*GEOMETRIC SETS", "$MODEL");
 
             bool madeChanges = false;
-            foreach (Keyword kw in geomicSetKWs)
+            foreach (Keyword kw in geometricSetKWs)
             {
                 int nextLine = kw.NextContentLineAfter(0);
 
