@@ -63,7 +63,7 @@ namespace BRANELOR.Cyrarex.Util
                 if (0 == result)
                     return true;
                 else if (2 != result)
-                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
             }
             catch (Exception e)
             {
@@ -95,10 +95,10 @@ namespace BRANELOR.Cyrarex.Util
                     if (0 == result)
                         return true;
                     else if (2 != result)
-                        DebugReport("Error querying value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemColorForWinError(result));
+                        DebugReport("Error querying value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemMessageForWinError(result));
                 }
                 else if (2 != result)
-                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
             }
             catch (Exception e)
             {
@@ -238,14 +238,14 @@ namespace BRANELOR.Cyrarex.Util
                         if (0 != result)
                         {
                             dataType = RegistryValueKind.Unknown;
-                            DebugReport("Error querying value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemColorForWinError(result));
+                            DebugReport("Error querying value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemMessageForWinError(result));
                         }
                     }
                     else
-                        DebugReport("Error querying value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemColorForWinError(result));
+                        DebugReport("Error querying value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemMessageForWinError(result));
                 }
                 else
-                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
             }
             finally
             {
@@ -327,13 +327,13 @@ namespace BRANELOR.Cyrarex.Util
                         if (0 == result)
                             return true;
                         else
-                            DebugReport("Error adding registry value {0} to {1}\\{2}: {3}", valueName, root, keyPath, GetSystemColorForWinError(result));
+                            DebugReport("Error adding registry value {0} to {1}\\{2}: {3}", valueName, root, keyPath, GetSystemMessageForWinError(result));
                     }
                     else
-                        DebugReport("Error creating key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                        DebugReport("Error creating key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
                 }
                 else
-                    DebugReport("Error opening root key \\{0}: {1}", root, GetSystemColorForWinError(result));
+                    DebugReport("Error opening root key \\{0}: {1}", root, GetSystemMessageForWinError(result));
             }
             catch (Exception e)
             {
@@ -409,14 +409,14 @@ namespace BRANELOR.Cyrarex.Util
                                     keyNames.Add(valueNameStr);
                             }
                             else
-                                DebugReport("Error enumerating value for key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                                DebugReport("Error enumerating value for key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
                         }
                     }
                     else
-                        DebugReport("Error querying number of subkeys for key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                        DebugReport("Error querying number of subkeys for key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
                 }
                 else
-                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
             }
             catch (Exception e)
             {
@@ -484,14 +484,14 @@ namespace BRANELOR.Cyrarex.Util
                                     keyNames.Add(keyNameStr);
                             }
                             else
-                                DebugReport("Error enumerating subkey for key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                                DebugReport("Error enumerating subkey for key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
                         }
                     }
                     else
-                        DebugReport("Error querying number of subkeys for key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                        DebugReport("Error querying number of subkeys for key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
                 }
                 else
-                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
             }
             catch (Exception e)
             {
@@ -525,10 +525,10 @@ namespace BRANELOR.Cyrarex.Util
                     if (0 == result)
                         return true;
                     else
-                        DebugReport("Error creating key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                        DebugReport("Error creating key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
                 }
                 else
-                    DebugReport("Error opening root key \\{0}: {1}", root, GetSystemColorForWinError(result));
+                    DebugReport("Error opening root key \\{0}: {1}", root, GetSystemMessageForWinError(result));
             }
             catch (Exception e)
             {
@@ -571,14 +571,14 @@ namespace BRANELOR.Cyrarex.Util
                         if (0 == result || 2 == result)
                             return true;
                         else
-                            DebugReport("Error deleting key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                            DebugReport("Error deleting key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
                     }
                     else
                     {
                         // A missing root is treated as success, since there is nothing to delete.
                         if (2 == result)
                             return true;
-                        DebugReport("Error opening root key \\{0}: {1}", root, GetSystemColorForWinError(result));
+                        DebugReport("Error opening root key \\{0}: {1}", root, GetSystemMessageForWinError(result));
                     }
                 }
                 catch (Exception e)
@@ -610,13 +610,13 @@ namespace BRANELOR.Cyrarex.Util
                     if (0 == result || 2 == result)
                         return true;
                     else
-                        DebugReport("Error deleting value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemColorForWinError(result));
+                        DebugReport("Error deleting value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemMessageForWinError(result));
                 }
                 else
                 {
                     if (2 == result)
                         return true;
-                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemColorForWinError(result));
+                    DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
                 }
             }
             catch (Exception e)
@@ -636,7 +636,7 @@ namespace BRANELOR.Cyrarex.Util
         /// <summary>
         /// Turns a Win32 error code into "[code] message" for the debug reports.
         /// </summary>
-        private static string GetSystemColorForWinError(int winError)
+        private static string GetSystemMessageForWinError(int winError)
         {
             Win32Exception exceptionError = new Win32Exception(winError);
             return String.Format("[{0}] {1}", exceptionError.NativeErrorCode, exceptionError.Message);
