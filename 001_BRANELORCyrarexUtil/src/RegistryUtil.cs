@@ -62,7 +62,7 @@ namespace BRANELOR.Cyrarex.Util
                 // return false.
                 if (0 == result)
                     return true;
-                else if (2 != result)
+                else if ((int)Win32.WIN32_ErrorCodes.ERROR_FILE_NOT_FOUND != result)
                     DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
             }
             catch (Exception e)
@@ -94,10 +94,10 @@ namespace BRANELOR.Cyrarex.Util
                     result = RegQueryValueEx(hKey, valueName, 0, ref regType, IntPtr.Zero, ref cbData);
                     if (0 == result)
                         return true;
-                    else if (2 != result)
+                    else if ((int)Win32.WIN32_ErrorCodes.ERROR_FILE_NOT_FOUND != result)
                         DebugReport("Error querying value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemMessageForWinError(result));
                 }
-                else if (2 != result)
+                else if ((int)Win32.WIN32_ErrorCodes.ERROR_FILE_NOT_FOUND != result)
                     DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
             }
             catch (Exception e)
@@ -291,7 +291,7 @@ namespace BRANELOR.Cyrarex.Util
                     result = RegOpenKeyEx(rootKey, keyPath, 0, access, out hKey);
                     // The key is created only when opening it failed with "not found". Any other
                     // open error skips creation and is reported below.
-                    if (2 == result)
+                    if ((int)Win32.WIN32_ErrorCodes.ERROR_FILE_NOT_FOUND == result)
                     {
                         dispos = Win32.WIN32_RegistryDispositions.Unknown;
                         result = RegCreateKeyEx(rootKey, keyPath, 0, IntPtr.Zero, Win32.WIN32_RegistryOptions.NonVolatile, access, IntPtr.Zero, out hKey, out dispos);
@@ -568,7 +568,7 @@ namespace BRANELOR.Cyrarex.Util
                         result = RegDeleteKeyEx(rootKey, keyPath, access, 0);
                         // A key that is already gone counts as success, so repeating the delete is
                         // harmless.
-                        if (0 == result || 2 == result)
+                        if (0 == result || (int)Win32.WIN32_ErrorCodes.ERROR_FILE_NOT_FOUND == result)
                             return true;
                         else
                             DebugReport("Error deleting key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
@@ -576,7 +576,7 @@ namespace BRANELOR.Cyrarex.Util
                     else
                     {
                         // A missing root is treated as success, since there is nothing to delete.
-                        if (2 == result)
+                        if ((int)Win32.WIN32_ErrorCodes.ERROR_FILE_NOT_FOUND == result)
                             return true;
                         DebugReport("Error opening root key \\{0}: {1}", root, GetSystemMessageForWinError(result));
                     }
@@ -607,14 +607,14 @@ namespace BRANELOR.Cyrarex.Util
                 if (0 == result)
                 {
                     result = RegDeleteValue(rootKey, valueName);
-                    if (0 == result || 2 == result)
+                    if (0 == result || (int)Win32.WIN32_ErrorCodes.ERROR_FILE_NOT_FOUND == result)
                         return true;
                     else
                         DebugReport("Error deleting value {0} of key {1}\\{2}: {3}", valueName, root, keyPath, GetSystemMessageForWinError(result));
                 }
                 else
                 {
-                    if (2 == result)
+                    if ((int)Win32.WIN32_ErrorCodes.ERROR_FILE_NOT_FOUND == result)
                         return true;
                     DebugReport("Error opening key {0}\\{1}: {2}", root, keyPath, GetSystemMessageForWinError(result));
                 }
