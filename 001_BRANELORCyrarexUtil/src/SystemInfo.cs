@@ -74,7 +74,7 @@ namespace BRANELOR.Cyrarex.Util
             {
                 Dictionary<string, object> dict = new ManagementObjectSearcher("SELECT Caption,ServicePackMajorVersion,ServicePackMinorVersion,ProductType,OSLanguage,Locale FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().First().Properties.OfType<PropertyData>().ToDictionary(p => p.Name, p => p.Value);
                 // A missing ProductType counts as 0, which is neither of the server values below.
-                uint productType = (uint)(dict.ContainsKey("ProductType") ? (uint)dict["ProductType"] : 0);
+                uint productType = dict.ContainsKey("ProductType") ? (uint)dict["ProductType"] : 0;
                 // WMI ProductType 1 is a workstation, 2 a domain controller and 3 a server, so
                 // both 2 and 3 count as a server.
                 return (2 == productType || 3 == productType);
@@ -269,7 +269,7 @@ namespace BRANELOR.Cyrarex.Util
                     // Each module's Capacity, in bytes, is reduced to whole MB by integer division
                     // before summing, e.g. 8589934592 bytes becomes 8192 MB. A module without
                     // Capacity adds 0.
-                    RAMsize += (ulong)(dict.ContainsKey("Capacity") ? (ulong)dict["Capacity"] : 0) / 1048576;
+                    RAMsize += (dict.ContainsKey("Capacity") ? (ulong)dict["Capacity"] : 0) / 1048576;
                 }
             }
             catch
@@ -302,7 +302,7 @@ namespace BRANELOR.Cyrarex.Util
 
                     // AdapterRAM is a 32-bit byte count reduced to whole MB by integer division
                     // before the float cast, e.g. 1073741824 becomes 1024 MB.
-                    RAM = (float)((uint)(dict.ContainsKey("AdapterRAM") ? (uint)dict["AdapterRAM"] : 0) / 1048576);
+                    RAM = (float)((dict.ContainsKey("AdapterRAM") ? (uint)dict["AdapterRAM"] : 0) / 1048576);
                     gfxProps["AdapterRAM"] = String.Format("{0:0} MB", RAM);
                     // When the property is absent, 2 is passed; neither converter maps 2, so it
                     // shows as "?".
