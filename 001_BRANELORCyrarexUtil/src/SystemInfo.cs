@@ -695,7 +695,7 @@ namespace BRANELOR.Cyrarex.Util
         static extern IntPtr GetForegroundWindow();
 
         [DllImport("user32.dll")]
-        static extern uint GetWindowThreadProcessId(IntPtr hwnd, IntPtr proccess);
+        static extern uint GetWindowThreadProcessId(IntPtr hwnd, IntPtr process);
 
         [DllImport("user32.dll")]
         static extern IntPtr GetKeyboardLayout(uint thread);
@@ -745,7 +745,7 @@ namespace BRANELOR.Cyrarex.Util
         static bool IsExcelAppxPackageInstalledFor32bitOs(string package)
         {
             // False selects the 32-bit registry view.
-            return RegistryInstallValueEmpty(package, false);
+            return RegistryInstallRootHasExcel(package, false);
         }
 
         /// <summary>
@@ -756,16 +756,16 @@ namespace BRANELOR.Cyrarex.Util
         static bool IsExcelAppxPackageInstalledFor64bitOs(string package)
         {
             // True selects the 64-bit registry view.
-            return RegistryInstallValueEmpty(package, true);
+            return RegistryInstallRootHasExcel(package, true);
         }
 
         /// <summary>
         /// Checks if the install root registered in the Office section contains excel.exe.
         /// </summary>
         /// <param name="regValue">Registry location. </param>
-        /// <param name="aIsWot64">Set true if current process is 64-bit.</param>
+        /// <param name="aIs64Bit">True reads the 64-bit registry view, false the 32-bit one.</param>
         /// <returns>True / False </returns>
-        static bool RegistryInstallValueEmpty(string regValue, bool aIsWot64)
+        static bool RegistryInstallRootHasExcel(string regValue, bool aIs64Bit)
         {
             // Each ProgID is inserted into the Office key path, e.g. "Excel.Application" gives
             // SOFTWARE\Microsoft\Office\Excel.Application\Common\InstallRoot under HKLM.
@@ -773,9 +773,9 @@ namespace BRANELOR.Cyrarex.Util
 
             // True is returned only when the Path value exists and excel.exe is actually present
             // in that folder. A registry entry alone is not enough.
-            if (RegistryUtil.RegValueExists(aIsWot64, RegistryRootKeys.HKLM, regKey, "Path"))
+            if (RegistryUtil.RegValueExists(aIs64Bit, RegistryRootKeys.HKLM, regKey, "Path"))
             {
-                string path = RegistryUtil.GetRegValueString(aIsWot64, RegistryRootKeys.HKLM, regKey, "Path");
+                string path = RegistryUtil.GetRegValueString(aIs64Bit, RegistryRootKeys.HKLM, regKey, "Path");
 
                 // File.Exists returns false rather than throwing for a missing file or a path it
                 // cannot check.
