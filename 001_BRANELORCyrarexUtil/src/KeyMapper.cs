@@ -42,7 +42,7 @@ namespace BRANELOR.Cyrarex.Util
             uint scanCode = MapVirtualKey((uint)virtualKey, Win32.WIN32_MapType.MAPVK_VK_TO_VSC);
             StringBuilder stringBuilder = new StringBuilder(2);
 
-            int result = ToUnicode((uint)virtualKey, (uint)scanCode, keyboardState, stringBuilder, stringBuilder.Capacity, 0);
+            int result = ToUnicode((uint)virtualKey, scanCode, keyboardState, stringBuilder, stringBuilder.Capacity, 0);
             switch (result)
             {
                 case -1:
