@@ -356,7 +356,7 @@ namespace BRANELOR.Cyrarex.Util
                         // the API says it is too small, so a larger earlier buffer serves later,
                         // smaller rows.
                         Marshal.FreeCoTaskMem(returnPtr);
-                        returnPtr = Marshal.AllocCoTaskMem(Convert.ToInt32(returnLength));
+                        returnPtr = Marshal.AllocCoTaskMem(returnLength);
                     }
                     else if (result != WIN32_ErrorCodes.ERROR_SUCCESS)
                     {
@@ -487,7 +487,7 @@ namespace BRANELOR.Cyrarex.Util
                 {
                     Marshal.FreeCoTaskMem(returnPtr);
                     // The buffer is resized to exactly the length the first call reported.
-                    returnPtr = Marshal.AllocCoTaskMem(Convert.ToInt32(returnLength));
+                    returnPtr = Marshal.AllocCoTaskMem(returnLength);
 
                     // The same query is repeated into the resized buffer.
                     hr = HttpQueryServiceConfiguration(
