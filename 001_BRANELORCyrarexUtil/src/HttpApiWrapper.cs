@@ -30,13 +30,13 @@ namespace BRANELOR.Cyrarex.Util
         /// <param name="networkURL">The network URL (such as http://+:8082 or http://+:8082/services/*)</param>
         /// <param name="errorReporter">Debug reporter for troubleshooting (to proc when an error occurs).</param>
         /// <returns>True if the command succeeds; False otherwise.</returns>
-        public static bool AddURLReservationFoEveryone(String networkURL, IDebugReporter errorReporter = null)
+        public static bool AddURLReservationForEveryone(String networkURL, IDebugReporter errorReporter = null)
         {
             // Reservations made through this overload are granted to the group named by
             // Win32_SecurityAPIWrapper.AuthorizedUsersGroupName, passed straight through as the
             // descriptor text with no SID lookup, unlike AddURLReservationForUser.
             return _AddURLReservationForUser(networkURL, Win32_SecurityAPIWrapper.AuthorizedUsersGroupName, errorReporter);
-        } // AddURLReservationFoEveryone
+        } // AddURLReservationForEveryone
 
         /// <summary>
         /// Sets the permission to listen on a specified URL. 
