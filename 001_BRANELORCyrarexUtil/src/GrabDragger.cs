@@ -20,7 +20,7 @@ namespace BRANELOR.Cyrarex.Util
 
         double StartX, StartY, CurrentX, CurrentY, DX, DY;
 
-        enum DragAxis { Unsure, Vertical, Horitontal };
+        enum DragAxis { Unsure, Vertical, Horizontal };
         DragAxis DragType = DragAxis.Unsure;
 
         ScrollViewer sv = null;
@@ -183,41 +183,41 @@ namespace BRANELOR.Cyrarex.Util
                     // |DY| > 2·|DX| and scrolls at once. Otherwise it scrolls only once |DX| > 5.
                     // Example: DX=3, DY=8 gives 8/3 > 2, so it switches to vertical and scrolls 8.
                     // Vertical works the same way with the axes swapped.
-                    bool exceedsthreshhold = false;
+                    bool exceedsThreshold = false;
 
-                    if (DragAxis.Horitontal == DragType)
+                    if (DragAxis.Horizontal == DragType)
                     {
                         if ((0 == DX && Math.Abs(DY) > 5) || (0 != DX && Math.Abs(DY / DX) > 2))
                         {
                             DragType = DragAxis.Vertical;
-                            exceedsthreshhold = true;
+                            exceedsThreshold = true;
                         }
                         else
                         {
-                            exceedsthreshhold = Math.Abs(DX) > 5;
+                            exceedsThreshold = Math.Abs(DX) > 5;
                         }
                     }
                     else if (DragAxis.Vertical == DragType)
                     {
                         if ((0 == DY && Math.Abs(DX) > 5) || (0 != DY && Math.Abs(DX / DY) > 2))
                         {
-                            DragType = DragAxis.Horitontal;
-                            exceedsthreshhold = true;
+                            DragType = DragAxis.Horizontal;
+                            exceedsThreshold = true;
                         }
                         else
                         {
-                            exceedsthreshhold = Math.Abs(DY) > 5;
+                            exceedsThreshold = Math.Abs(DY) > 5;
                         }
                     }
                     else
                     {
                         // Equal components choose vertical.
-                        DragType = Math.Abs(DX) > Math.Abs(DY) ? DragAxis.Horitontal : DragAxis.Vertical;
+                        DragType = Math.Abs(DX) > Math.Abs(DY) ? DragAxis.Horizontal : DragAxis.Vertical;
                     }
 
-                    if (exceedsthreshhold)
+                    if (exceedsThreshold)
                     {
-                        if (DragAxis.Horitontal == DragType)
+                        if (DragAxis.Horizontal == DragType)
                         {
                             // The drag methods reset the start to the current point, so DX/DY are
                             // deltas since the last scroll. Small moves add up until one axis
