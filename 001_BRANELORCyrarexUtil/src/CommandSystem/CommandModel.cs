@@ -78,7 +78,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
     /// Identifies the <see cref="IsVisible"/> dependency property.
     /// </summary>
     public static readonly DependencyProperty IsVisibleProperty =
-      DependencyProperty.Register("IsVisible", typeof(bool), typeof(CommandModel), new FrameworkPropertyMetadata(true, VisilePropertyChanged));
+      DependencyProperty.Register("IsVisible", typeof(bool), typeof(CommandModel), new FrameworkPropertyMetadata(true, VisiblePropertyChanged));
 
     /// <summary>
     /// Identifies the <see cref="IsVisibleInMenu"/> dependency property.
@@ -328,7 +328,7 @@ namespace BRANELOR.Cyrarex.Util.CommandSystem
     /// </summary>
     /// <param name="d">The d.</param>
     /// <param name="e">The <see cref="System.Windows.DependencyPropertyChangedEventArgs"/> instance containing the event data.</param>
-    static void VisilePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    static void VisiblePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
       CommandModel master = d as CommandModel;
       if (master != null)
