@@ -430,7 +430,7 @@ namespace BRANELOR.Cyrarex.Util
                 set { priority = value; }
             }
 
-            public DateTime LastExeuteTime
+            public DateTime LastExecuteTime
             {
                 get { return lastExecuteTime; }
                 set { lastExecuteTime = value; }
