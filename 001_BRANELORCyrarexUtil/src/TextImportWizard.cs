@@ -123,7 +123,7 @@ namespace BRANELOR.Cyrarex.Util
             string customDelimiter,
             bool consecutiveDelimitersAsOne,
             int tabSpacing,
-            int opperationAllRulesFlag)
+            int operationAllRulesFlag)
         { 
             List<string> allLines = new List<string>(lines);
             // Keeps each surviving line's original 1-based row number, kept in step with allLines
@@ -136,7 +136,7 @@ namespace BRANELOR.Cyrarex.Util
                 rowsI.Add(r + 1);   // 1 based
             }
 
-            if ((opperationAllRulesFlag & BlockFilteringOperation) == BlockFilteringOperation)
+            if ((operationAllRulesFlag & BlockFilteringOperation) == BlockFilteringOperation)
             {
                 // StartAtRow is 1-based; values outside 1..Count skip the block filter, including
                 // the blank-line stop.
@@ -168,12 +168,12 @@ namespace BRANELOR.Cyrarex.Util
                 }
             }
 
-            if ((opperationAllRulesFlag & StripCommentsOperation) == StripCommentsOperation)
+            if ((operationAllRulesFlag & StripCommentsOperation) == StripCommentsOperation)
             {
                 StripComments(ref allLines, ref rowsI, useCommentC, useCommentAsterisk, useCommentDollar, useCommentForwardSlashes, customCommentString, allowWhiteSpaceBeforeComment, useCommentCustom);
             }
 
-            if ((opperationAllRulesFlag & SplitOperation) == SplitOperation)
+            if ((operationAllRulesFlag & SplitOperation) == SplitOperation)
             {
                 // Every row is sized to maxCols, and the parsers below fill every cell, so later
                 // code can index any column.
@@ -207,7 +207,7 @@ namespace BRANELOR.Cyrarex.Util
 
             // Adds the original row number as column 0, shifting the data one column right; this
             // reads maxCols cells per row and assumes the split step ran.
-            if ((opperationAllRulesFlag & AddRowsOperation) == AddRowsOperation)
+            if ((operationAllRulesFlag & AddRowsOperation) == AddRowsOperation)
             {
                 string[][] result = new string[allLines.Count()][];
 
