@@ -24,11 +24,11 @@ namespace BRANELOR.Cyrarex.Util
             }
 
             Single timeInSec = (Single)values[0];
-            Boolean displayMilisec = (Boolean)values[1];
+            Boolean displayMillisec = (Boolean)values[1];
 
             String resultText;
 
-            if (displayMilisec == false)
+            if (displayMillisec == false)
             {
                 resultText = String.Format(
                     l.dn(-975074368), timeInSec.ToString(l.dn(-975074357), NumberHandlerCulture.Culture));
