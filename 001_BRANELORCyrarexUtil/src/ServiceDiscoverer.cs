@@ -402,7 +402,7 @@ namespace BRANELOR.Cyrarex.Util
         public static void RegisterService(string service, string version, string address, string scope, IDebugReporter reporter = null)
         {
             var bindingIndex = 0;
-            while(bindingIndex < 3)
+            while(bindingIndex < DirectDiscoveryService.MAX_INSTANCES)
             {
                 AnnouncementServiceClient rs = null;
                 try
@@ -451,7 +451,7 @@ namespace BRANELOR.Cyrarex.Util
         public static void UnregisterService(string service, string version, string address, string scope, IDebugReporter reporter = null)
         {
             var bindingIndex = 0;
-            while (bindingIndex < 3)
+            while (bindingIndex < DirectDiscoveryService.MAX_INSTANCES)
             {
                 AnnouncementServiceClient rs = null;
                 try
