@@ -120,9 +120,7 @@ namespace BRANELOR.Cyrarex.Util
             double second = Interpolate(y, y0, y1, z1, z3);
             // Then blend the two edge values along x. For example, all four corners 0, 0, 0, 4 at
             // x=y=0.5 on a unit square give first=0, second=2, result=1.
-            double retVal = Interpolate(x, x0, x1, first, second);
-
-            return retVal;
+            return Interpolate(x, x0, x1, first, second);
         }
 
         /// <summary>
