@@ -91,7 +91,7 @@ namespace BRANELOR.Cyrarex.Util
                 // A bad URI or load failure leaves Source unset, so nothing is shown.
                 Source = new BitmapImage(GetUriFromUriString(sourceUri));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -195,7 +195,7 @@ namespace BRANELOR.Cyrarex.Util
                 // transparent areas.
                 greyedImageSource = new FormatConvertedBitmap(bitmap, PixelFormats.Gray8, null, 0);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
