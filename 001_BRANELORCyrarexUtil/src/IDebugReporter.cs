@@ -1,7 +1,7 @@
 namespace BRANELOR.Cyrarex.Util
 {
   /// <summary>
-  /// Something that can report drag and drop information
+  /// Something that can report debug information
   /// </summary>
   public interface IDebugReporter
   {
