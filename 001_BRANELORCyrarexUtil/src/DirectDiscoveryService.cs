@@ -286,7 +286,7 @@ namespace BRANELOR.Cyrarex.Util
             {
                 newServiceHost = new ServiceHost(this);
 
-                var discoveryEndPoint = newServiceHost.AddServiceEndpoint(typeof(IDirectDiscoveryService),
+                newServiceHost.AddServiceEndpoint(typeof(IDirectDiscoveryService),
                     new WSHttpBinding(SecurityMode.Message), address);
 
                 newServiceHost.Opened += OnServiceHostOpened;
