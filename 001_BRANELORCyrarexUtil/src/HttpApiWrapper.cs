@@ -30,13 +30,13 @@ namespace BRANELOR.Cyrarex.Util
         /// <param name="networkURL">The network URL (such as http://+:8082 or http://+:8082/services/*)</param>
         /// <param name="errorReporter">Debug reporter for troubleshooting (to proc when an error occurs).</param>
         /// <returns>True if the command succeeds; False otherwise.</returns>
-        public static bool AddURLReservationFoEveryone(String networkURL, IDebugReporter errorReporter = null)
+        public static bool AddURLReservationForEveryone(String networkURL, IDebugReporter errorReporter = null)
         {
             // Reservations made through this overload are granted to the group named by
             // Win32_SecurityAPIWrapper.AuthorizedUsersGroupName, passed straight through as the
             // descriptor text with no SID lookup, unlike AddURLReservationForUser.
             return _AddURLReservationForUser(networkURL, Win32_SecurityAPIWrapper.AuthorizedUsersGroupName, errorReporter);
-        } // AddURLReservationFoEveryone
+        } // AddURLReservationForEveryone
 
         /// <summary>
         /// Sets the permission to listen on a specified URL. 
@@ -356,7 +356,7 @@ namespace BRANELOR.Cyrarex.Util
                         // the API says it is too small, so a larger earlier buffer serves later,
                         // smaller rows.
                         Marshal.FreeCoTaskMem(returnPtr);
-                        returnPtr = Marshal.AllocCoTaskMem(Convert.ToInt32(returnLength));
+                        returnPtr = Marshal.AllocCoTaskMem(returnLength);
                     }
                     else if (result != WIN32_ErrorCodes.ERROR_SUCCESS)
                     {
@@ -487,7 +487,7 @@ namespace BRANELOR.Cyrarex.Util
                 {
                     Marshal.FreeCoTaskMem(returnPtr);
                     // The buffer is resized to exactly the length the first call reported.
-                    returnPtr = Marshal.AllocCoTaskMem(Convert.ToInt32(returnLength));
+                    returnPtr = Marshal.AllocCoTaskMem(returnLength);
 
                     // The same query is repeated into the resized buffer.
                     hr = HttpQueryServiceConfiguration(

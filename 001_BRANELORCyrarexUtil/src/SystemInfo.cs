@@ -74,7 +74,7 @@ namespace BRANELOR.Cyrarex.Util
             {
                 Dictionary<string, object> dict = new ManagementObjectSearcher("SELECT Caption,ServicePackMajorVersion,ServicePackMinorVersion,ProductType,OSLanguage,Locale FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().First().Properties.OfType<PropertyData>().ToDictionary(p => p.Name, p => p.Value);
                 // A missing ProductType counts as 0, which is neither of the server values below.
-                uint productType = (uint)(dict.ContainsKey("ProductType") ? (uint)dict["ProductType"] : 0);
+                uint productType = dict.ContainsKey("ProductType") ? (uint)dict["ProductType"] : 0;
                 // WMI ProductType 1 is a workstation, 2 a domain controller and 3 a server, so
                 // both 2 and 3 count as a server.
                 return (2 == productType || 3 == productType);
@@ -269,7 +269,7 @@ namespace BRANELOR.Cyrarex.Util
                     // Each module's Capacity, in bytes, is reduced to whole MB by integer division
                     // before summing, e.g. 8589934592 bytes becomes 8192 MB. A module without
                     // Capacity adds 0.
-                    RAMsize += (ulong)(dict.ContainsKey("Capacity") ? (ulong)dict["Capacity"] : 0) / 1048576;
+                    RAMsize += (dict.ContainsKey("Capacity") ? (ulong)dict["Capacity"] : 0) / 1048576;
                 }
             }
             catch
@@ -302,7 +302,7 @@ namespace BRANELOR.Cyrarex.Util
 
                     // AdapterRAM is a 32-bit byte count reduced to whole MB by integer division
                     // before the float cast, e.g. 1073741824 becomes 1024 MB.
-                    RAM = (float)((uint)(dict.ContainsKey("AdapterRAM") ? (uint)dict["AdapterRAM"] : 0) / 1048576);
+                    RAM = (float)((dict.ContainsKey("AdapterRAM") ? (uint)dict["AdapterRAM"] : 0) / 1048576);
                     gfxProps["AdapterRAM"] = String.Format("{0:0} MB", RAM);
                     // When the property is absent, 2 is passed; neither converter maps 2, so it
                     // shows as "?".
@@ -695,7 +695,7 @@ namespace BRANELOR.Cyrarex.Util
         static extern IntPtr GetForegroundWindow();
 
         [DllImport("user32.dll")]
-        static extern uint GetWindowThreadProcessId(IntPtr hwnd, IntPtr proccess);
+        static extern uint GetWindowThreadProcessId(IntPtr hwnd, IntPtr process);
 
         [DllImport("user32.dll")]
         static extern IntPtr GetKeyboardLayout(uint thread);
@@ -745,7 +745,7 @@ namespace BRANELOR.Cyrarex.Util
         static bool IsExcelAppxPackageInstalledFor32bitOs(string package)
         {
             // False selects the 32-bit registry view.
-            return RegistryInstallValueEmpty(package, false);
+            return RegistryInstallRootHasExcel(package, false);
         }
 
         /// <summary>
@@ -756,16 +756,16 @@ namespace BRANELOR.Cyrarex.Util
         static bool IsExcelAppxPackageInstalledFor64bitOs(string package)
         {
             // True selects the 64-bit registry view.
-            return RegistryInstallValueEmpty(package, true);
+            return RegistryInstallRootHasExcel(package, true);
         }
 
         /// <summary>
         /// Checks if the install root registered in the Office section contains excel.exe.
         /// </summary>
         /// <param name="regValue">Registry location. </param>
-        /// <param name="aIsWot64">Set true if current process is 64-bit.</param>
+        /// <param name="aIs64Bit">True reads the 64-bit registry view, false the 32-bit one.</param>
         /// <returns>True / False </returns>
-        static bool RegistryInstallValueEmpty(string regValue, bool aIsWot64)
+        static bool RegistryInstallRootHasExcel(string regValue, bool aIs64Bit)
         {
             // Each ProgID is inserted into the Office key path, e.g. "Excel.Application" gives
             // SOFTWARE\Microsoft\Office\Excel.Application\Common\InstallRoot under HKLM.
@@ -773,9 +773,9 @@ namespace BRANELOR.Cyrarex.Util
 
             // True is returned only when the Path value exists and excel.exe is actually present
             // in that folder. A registry entry alone is not enough.
-            if (RegistryUtil.RegValueExists(aIsWot64, RegistryRootKeys.HKLM, regKey, "Path"))
+            if (RegistryUtil.RegValueExists(aIs64Bit, RegistryRootKeys.HKLM, regKey, "Path"))
             {
-                string path = RegistryUtil.GetRegValueString(aIsWot64, RegistryRootKeys.HKLM, regKey, "Path");
+                string path = RegistryUtil.GetRegValueString(aIs64Bit, RegistryRootKeys.HKLM, regKey, "Path");
 
                 // File.Exists returns false rather than throwing for a missing file or a path it
                 // cannot check.
