@@ -435,7 +435,7 @@ namespace BRANELOR.Cyrarex.Util
                 }
                 finally
                 {
-                    if (null != rs) rs.Abort();
+                    try { if (null != rs) rs.Abort(); } catch { /* a client that could not make its channel throws here too */ }
                     ++bindingIndex;
                 }
             }
@@ -482,7 +482,7 @@ namespace BRANELOR.Cyrarex.Util
                 }
                 finally
                 {
-                    if (null != rs) rs.Abort();
+                    try { if (null != rs) rs.Abort(); } catch { /* a client that could not make its channel throws here too */ }
                     ++bindingIndex;
                 }
             }

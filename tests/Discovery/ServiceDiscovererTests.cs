@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net;
 using System.Reflection;
@@ -38,8 +39,8 @@ namespace BRANELOR.Cyrarex.Tests.Discovery
             });
         }
 
-        // Mono's WCF leaves a completed ambient transaction on the thread that opens and closes the
-        // host, and SQLite's Open on that thread then throws; a thread of its own ends with it.
+        // Mono's WCF leaves an ambient transaction on the thread that opens and closes the host or
+        // makes a client, and SQLite's Open on that thread then throws; a thread of its own ends with it.
         static void OnOwnThread(Action action)
         {
             Exception error = null;
@@ -63,6 +64,15 @@ namespace BRANELOR.Cyrarex.Tests.Discovery
             Assert.True(acquired);
         }
 
+        [Fact]
+        public void RegisterServiceTriesEveryBindingAndReportsEachFailure()
+        {
+            var reporter = new Reporter();
+            OnOwnThread(() => ServiceDiscoverer.RegisterService("IProbeService", "9.9.7", "http://localhost:9123/svc/9.9.7/x", reporter));
+            for (int index = 0; index < 3; index++)
+                Assert.Contains(reporter.Lines, line => line.Contains(" : " + index + " : "));
+        }
+
         static void Listen(string prefix)
         {
             var listener = new HttpListener();
@@ -73,8 +83,12 @@ namespace BRANELOR.Cyrarex.Tests.Discovery
 
         class Reporter : IDebugReporter
         {
+            public readonly List<string> Lines = new List<string>();
+
             public void DebugReport(string message, params object[] values)
             {
+                lock (Lines)
+                    Lines.Add(string.Format(message, values));
             }
         }
     }
